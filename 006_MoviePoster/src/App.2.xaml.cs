@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MoviePoster
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MoviePoster
+{
+    class InfoGetter
+    {
+        public InfoGetter() 
+        {
+            
+        
+        }
+    }
+}

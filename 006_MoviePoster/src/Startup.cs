@@ -1,0 +1,9 @@
+namespace MoviePoster
+{
+    /// <summary>
+    /// Has no members; StartupWindow's constructor starts the poster controller.
+    /// </summary>
+    class Startup
+    {
+    }
+}
