@@ -10,10 +10,20 @@ using WatTmdb.V3;
 
 namespace MoviePosterCommon
 {            
-    public enum PosterDisplayHeader { undefined = 0, nowPlaying = 1, comingSoon = 2, welcome = 3, none = 4, featuring = 5, user = 6 };
-    public enum PosterDisplayMediaType { movie, audio, video, movie3d, game, other, trivia, home };
+    public enum PosterDisplayHeader { undefined = 0, nowPlaying = 1, comingSoon = 2, welcome = 3, none = 4, featuring = 5, user = 6,
+        Blank, COMINGSOON, COMING_SOON, ComingSoon, ComingSoonheader, Default, Defaultheader,
+        FEATURING, Featuring, Featuringheader, MOVIELIST, MovNowPlaying, MovTrailers, NEW, NONE,
+        NOWPLAYING, NOWSHOWING, NOW_PLAYING, Noheader, None, NotSet, NowPlaying, NowPlayingheader,
+        NowPosting, Now_Playing, Rules, SimilarHeader, SonarrOnDeckGrid, Specials, THEATERLOGO,
+        Theater, TheaterInfo, Title, USERDEFINED, Undefined, Unknown, Userheader, WELCOME, Welcome,
+        Welcomeheader, banner, custom, headerPoster, in_theaters, movieInProgress, now_playing,
+        nowplaying, opacityoff, pressH, quote, trivia, unknown };
+    public enum PosterDisplayMediaType { movie, audio, video, movie3d, game, other, trivia, home,
+        Game, Movie, Music, Special, TV, Theater, TheaterInfo, imsgram, in_theaters,
+        mediaTypeEpisode, mediaTypeMovie, music, tv, unknown };
     
-    public enum PosterDisplayTrailerType { local, youTube, none };    
+    public enum PosterDisplayTrailerType { local, youTube, none,
+        Local, Music, Online, Stream, XBMCTV, YouTube, Youtube, youtube };    
 
     public class PosterDisplayObject : IDisposable
     {
