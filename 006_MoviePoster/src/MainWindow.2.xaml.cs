@@ -14,12 +14,10 @@ using MoviePosterCommon;
 using System.Threading;
 using System.Net;
 using System.Net.NetworkInformation;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.Windows.Threading;
 using System.Net.Sockets;
 using System.IO;
 using ShowtimeBox;
-using Awesomium.Windows.Controls;
 using Registration;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -1854,7 +1852,7 @@ namespace MoviePoster
             if (ShowTrilersOnThisDisplay)
             {
                 // Only YouTube and local trailers play; other link types do nothing.
-                PosterDisplayTrailerType linkType = MoviePoster.PosterUtilities.nfo_tools.getTrailerType(TrailerUrl);
+                PosterDisplayTrailerType linkType = PosterUtilities.nfo_tools.getTrailerType(TrailerUrl);
                 switch (linkType)
                 {
                     case PosterDisplayTrailerType.Youtube:
@@ -2394,7 +2392,7 @@ namespace MoviePoster
 
                 try
                 {
-                    MotionPosterWSC.Source = new Uri("file:///" + MoviePoster.PosterUtilities.nfo_tools.getMotionPosterHTML(TrailerUrl));
+                    MotionPosterWSC.Source = new Uri("file:///" + PosterUtilities.nfo_tools.getMotionPosterHTML(TrailerUrl));
                     this.ShowMotionPosterWBThread(true);
                 }
                 catch
@@ -2457,7 +2455,7 @@ namespace MoviePoster
 
             try
             {
-                MotionPosterWSC.Source = new Uri("file:///" + MoviePoster.PosterUtilities.nfo_tools.getMotionPosterHTML(TrailerUrl));
+                MotionPosterWSC.Source = new Uri("file:///" + PosterUtilities.nfo_tools.getMotionPosterHTML(TrailerUrl));
                 this.ShowMotionPosterWBThread(true);
             }
             catch
@@ -2474,7 +2472,7 @@ namespace MoviePoster
             controller.closeView(this);
             xpos = Window.Left;
             ypos = Window.Top;
-            MoviePoster.PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
+            PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
         }
         private void PrevControlImage_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -2569,7 +2567,7 @@ namespace MoviePoster
         {
             xpos = Window.Left;
             ypos = Window.Top;
-            MoviePoster.PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
+            PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
         }
 
         public void setVolume(int vol)
@@ -2963,7 +2961,7 @@ namespace MoviePoster
             {
                 height = this.Height;
                 width = this.Width;
-                MoviePoster.PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
+                PosterUtilities.nfo_tools.updateDisplaySizeAndPosition(displayid, xpos, ypos, width, height);
             }
             catch
             {

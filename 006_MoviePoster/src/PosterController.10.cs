@@ -598,7 +598,7 @@ namespace MoviePoster
                                 {
                                     runTimer.Stop();
 
-                                    if (!await updateDisplayFromPlugin())
+                                    if (!await UpdateDasplayFromMediaPlayer())
                                     {
                                         if (updateTimeThread != null)
                                         {

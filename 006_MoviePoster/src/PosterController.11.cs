@@ -8,10 +8,6 @@ namespace MoviePoster
     using MediaPlayerInterface.MediaPlayerInterface;
     using MoviePosterCommon;
     using PosterUtilities;
-    using WatTmdb;
-    using RadarrSharp;
-    using SonarrSharp;
-    using SonarrSharp.Models;
 
     /// <summary>
     ///     Poster Controller Class

@@ -6,14 +6,13 @@ using System.Threading;
 using MoviePosterCommon;
 using MoviePoster.Properties;
 using System.Diagnostics;
-using HttpServer;
 using System.Net;
 
 namespace MoviePoster
 {
     public partial class PosterController
     {
-        private void initView(MoviePoster.PosterUtilities.displayConfig display)
+        private void initView(displayConfig display)
         {
             IMoviePosterView v = null;
             if (display.layout == displayLayout.landscape)
@@ -81,7 +80,7 @@ namespace MoviePoster
 
         }
 
-        private bool viewIsActive(MoviePoster.PosterUtilities.displayConfig d)
+        private bool viewIsActive(displayConfig d)
         {
             bool active = false;
             foreach (displayGroup g in DisplayGroups)
@@ -125,9 +124,9 @@ namespace MoviePoster
 
             }
 
-            List<MoviePoster.PosterUtilities.displayConfig> config = PosterUtilities.nfo_tools.getDisplayConfig(-1);
+            List<displayConfig> config = PosterUtilities.nfo_tools.getDisplayConfig(-1);
 
-            foreach (MoviePoster.PosterUtilities.displayConfig d in config)
+            foreach (displayConfig d in config)
             {
                 if (!viewIsActive(d))
                 {
@@ -169,9 +168,9 @@ namespace MoviePoster
                     activeValues.Add(v.getCurrentDisplayConfig().displayid);
                 }
             }
-             List<MoviePoster.PosterUtilities.displayConfig> config = PosterUtilities.nfo_tools.getDisplayConfig(-1);
+             List<displayConfig> config = PosterUtilities.nfo_tools.getDisplayConfig(-1);
 
-            foreach (MoviePoster.PosterUtilities.displayConfig d in config)
+            foreach (displayConfig d in config)
             {
                 bool isActive = false;
                 foreach (int ac in activeValues)

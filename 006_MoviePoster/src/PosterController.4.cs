@@ -1,3 +1,4 @@
+using MediaPlayerInterface;
 using Microsoft.Win32;
 using MoviePosterCommon;
 using PosterUtilities;
@@ -74,22 +75,6 @@ namespace MoviePoster
                 }
             }
         }
-
-        public async void showNowPlaying()
-        {
-            try
-            {
-                updatePlexToken();
-            }
-            catch { }
-            window.cancelTimer(false);
-            nowPlayingDisplay np = new nowPlayingDisplay(this, "media");
-
-            np.show();
-
-            window.showNowView();
-        }
-
 
         public void TogglePause()
         {
@@ -1076,22 +1061,22 @@ namespace MoviePoster
                 switch (Properties.Settings.Default.posterListType)
                 {
                     case 0:
-                        getOnlinePostersList();
+                        getPosterListTask();
                         break;
                     case 1:
-                        getNewPostersListFromTMDB();
+                        getNewPostersListFromTMDB(Properties.Settings.Default.immediatelyCacheOnlinePosters);
                         break;
                     case 2:
                         getNewPostersListFromLibrary();
                         break;
                     case 3:
-                        tempgetOnlinePostersList();
+                        getPosterListTask();
                         break;
                     case 4:
                         getNewPostersListFromCouchPotato(false);
                         break;
                     default:
-                        getOnlinePostersList();
+                        getPosterListTask();
                         break;
                 }
             });
@@ -1124,7 +1109,7 @@ namespace MoviePoster
 
         private async void runTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            await Task.Delay(100);
+            showNowPlayingTask();
         }
 
     }

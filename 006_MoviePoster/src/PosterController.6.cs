@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using System.IO;
-using ShowtimeBox;
-using Microsoft.DirectX.DirectSound;
-using TransitionEffects;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -18,8 +15,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using MoviePoster;
 using MoviePoster.Properties;
-using code4Fun.XBOX.Services;
-using Xceed.Wpf.Toolkit;
 
 namespace MoviePoster
 {

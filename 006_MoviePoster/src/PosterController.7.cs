@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Log;
 
 using MoviePosterCommon;
 using WatTmdb.V3;

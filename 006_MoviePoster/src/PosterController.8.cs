@@ -28,7 +28,7 @@ namespace MoviePoster
                 // tagline that is not empty, is kept as passed in.
                 if (nfo_tools.isCached(display.imdbid))
                 {
-                    PosterDisplayObject CachedDisplay = nfo_tools.getPosterDisplayObjectFromCache(display.imdbid);
+                    PosterDisplayObject CachedDisplay = nfo_tools.getPosterDisplayObjectFromCache(display.imdbid, true);
                     // A trailer that is not a local file, such as a stream URL, is replaced by the
                     // cached one.
                     if (!File.Exists(display.trailerURL))

@@ -1,8 +1,6 @@
-using Awesomium.Core;
-using Awesomium.Windows.Controls;
 using fanartTV;
 using MoviePosterCommon;
-using MoviePoster.PosterUtilities;
+using PosterUtilities;
 using MediaPlayerInterface;
 using System;
 using System.Collections.Generic;
@@ -157,7 +155,7 @@ namespace MoviePoster
 
             }
             theaterHeaderOn = false;
-            theaterHeader = MoviePosterCommon.ImageGetter.getHeaderImage(PosterDisplayHeader.in_theaters);
+            theaterHeader = ImageGetter.getHeaderImage(PosterDisplayHeader.in_theaters);
             if (Properties.Settings.Default.ShowConnectionStatus)
             {
                 ConnectionStatusGrid.Visibility = Visibility.Visible;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using static PosterController;
+using static MoviePoster.PosterController;
 
 namespace MoviePoster
 {

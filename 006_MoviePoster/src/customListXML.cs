@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using static PosterController;
+using static MoviePoster.PosterController;
 
 
 namespace MoviePoster

@@ -12,8 +12,6 @@ using System.Text.RegularExpressions;
 
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
 using System.Net.NetworkInformation;
 

@@ -1,12 +1,9 @@
 using HttpServer;
 using HttpServer.Headers;
-using HttpServer.Messages;
 using HttpServer.Modules;
 using MediaPlayerInterface;
 using MoviePosterCommon;
 using Newtonsoft.Json;
-using PlaylistsNET.Content;
-using PlaylistsNET.Models;
 using PosterUtilities;
 using System;
 using System.Collections.Generic;
@@ -19,22 +16,14 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using WatTmdb.V3;
-using MediaDevices;
 using System.Diagnostics.Eventing.Reader;
-using Newtonsoft.Json.Linq;
 using System.Data;
-using startWPF;
-using TvdbLib.Cache;
-using TvdbLib.Data.Banner;
 using System.Web;
 using MoviePoster.Properties;
 using System.Windows.Interop;
 using System.Net.NetworkInformation;
-using MelmeTia.ShowtimeBox.Common.Integration.Services;
-using Microsoft.SqlServer.Server;
 using System.Windows.Documents;
 using System.Drawing.Drawing2D;
-using MoviePoster.Library;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
 
@@ -348,7 +337,7 @@ namespace MoviePoster
                 localThemeVideosPath = customThemeVideosPath;
             }
 
-            numberOfResults = nfo_tools.getFormatList(localThemeVideosPath,Type,candidate, per_page, page);
+            numberOfResults = nfo_tools.getFormatList(localThemeVideosPath,Type,candidate, page, per_page);
 
             x = JsonConvert.SerializeObject(numberOfResults);
 
@@ -586,7 +575,7 @@ namespace MoviePoster
                         if (local.cached == true && local.cached != null)
                         {
                             //this sets the thumbnail
-                            local.webThumbnail = nfo_tools.getPosterDisplayObjectFromCache((string)local.posterid).thumbnail;
+                            local.webThumbnail = nfo_tools.getPosterDisplayObjectFromCache((string)local.posterid, false).thumbnail;
                         }
                     }
                     catch { }

@@ -372,7 +372,7 @@ namespace MoviePoster
 						}
 						if (relatedMovies.Count > 0)
 						{
-							customListXML writeList = new customListXML(relatedmoviesXmlpath, getTitles: false);
+							customListXML writeList = new customListXML(relatedmoviesXmlpath, create: false);
 
 							writeList.addRange(relatedMovies, true, false);
 							writeList.save();
@@ -705,7 +705,7 @@ namespace MoviePoster
 				}
 			}
 
-			List<PosterDisplayObject> groupList = nfo_tools.getPosterDisplayObjectsFromCache(false, searchSection, limit, offset, sortOrder);
+			List<PosterDisplayObject> groupList = nfo_tools.getPosterDisplayObjectsFromCache(false, searchSection, offset, limit, sortOrder);
 			string resultCountString = groupList.Count.ToString();
 
 			List<PosterJSON> JPDOlist = new List<PosterJSON>();

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Web;
 
 using HttpServer;
-using HttpServer.FormDecoders;
-using HttpServer.Messages;
 using HttpServer.Modules;
 using MoviePosterCommon;
 

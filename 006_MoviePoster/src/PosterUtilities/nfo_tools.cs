@@ -3127,7 +3127,7 @@ namespace PosterUtilities
         /// swallowed, so a bad value leaves that field at its default. A malformed XML file
         /// triggers a fresh download from TMDB, using the file name as the id.
         /// </summary>
-        public static PosterDisplayObject ImportPosterDisplayObject(string filename, bool searchForLocalTrailers, FixedSizedQueue<statusMessage> messagequeue = null)
+        public static PosterDisplayObject ImportPosterDisplayObject(string filename, bool searchForLocalTrailers = false, FixedSizedQueue<statusMessage> messagequeue = null)
         {
             string sMoviePath;
 
