@@ -1570,13 +1570,13 @@ namespace MoviePoster
         {
             // Create shortcut at launch folder
             // Reference required COMObjects C:\Windows\syswow64\ # regsvr32 IWshRuntimeLibrary.dll
-            IWshRuntimeLibrary.WshShellClass wsh = new IWshRuntimeLibrary.WshShellClass();
-            IWshRuntimeLibrary.IWshShortcut shortcut;
+            dynamic wsh = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            dynamic shortcut;
 
             string startUpFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
 
             // Create Shortcut in Startup folder
-            shortcut = wsh.CreateShortcut(startUpFolderPath + "\\" + "MoviePoster" + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
+            shortcut = wsh.CreateShortcut(startUpFolderPath + "\\" + "MoviePoster" + ".lnk");
             // The target is MoviePoster.exe in the folder of the running assembly. Moving the
             // install folder leaves the shortcut pointing at the old location until it is saved
             // again.
@@ -1591,14 +1591,14 @@ namespace MoviePoster
             string pathOnly = System.IO.Path.GetDirectoryName(shortcutFilename);
             string filenameOnly = System.IO.Path.GetFileName(shortcutFilename);
 
-            Shell32.Shell shell = new Shell32.ShellClass();
-            Shell32.Folder folder = shell.NameSpace(pathOnly);
-            Shell32.FolderItem folderItem = folder.ParseName(filenameOnly);
+            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+            dynamic folder = shell.NameSpace(pathOnly);
+            dynamic folderItem = folder.ParseName(filenameOnly);
             // ParseName returns null when the file is not found in the folder. Callers then get an
             // empty string instead of an exception.
             if (folderItem != null)
             {
-                Shell32.ShellLinkObject link = (Shell32.ShellLinkObject)folderItem.GetLink;
+                dynamic link = folderItem.GetLink;
                 return link.Path;
             }
 
