@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using ChromeCast;
 
 namespace MoviePoster
 {
@@ -19,6 +20,11 @@ namespace MoviePoster
         }
         private void scanButton_Click(object sender, RoutedEventArgs e)
         {
+            chromeCastlList.Items.Clear();
+            foreach (CastDevice device in CastDevices.Find())
+            {
+                chromeCastlList.Items.Add(new ListBoxItem { Content = device.Name, Tag = device.Name });
+            }
         }
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)
@@ -38,7 +44,7 @@ namespace MoviePoster
             // Items must be ListBoxItem objects whose Tag holds a string; the Tag is what is
             // returned.
             ListBoxItem li = (ListBoxItem)chromeCastlList.SelectedItem;
-            selectedValue = (string)li.Tag;
+            if (li != null) { selectedValue = (string)li.Tag; }
         }
     }
 }

@@ -2977,7 +2977,7 @@ namespace MoviePoster
         /// </summary>
         public void identifyDisplay()
         {
-            showWebPage("identifydisplay.html");
+            showWebPage(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "identifydisplay.html"));
 
 
             System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke((Action)(() =>

@@ -404,6 +404,8 @@ namespace MoviePoster
                 dayOfMonthListBox.Items.Add(aCheckBox);
             }
 
+            autoRebootCheckBox.IsChecked = Properties.Settings.Default.autoReboot;
+
             //Populate Reboot Frequency combo box
             // Set to selected item
             foreach (ComboBoxItem item in rebootFrequencyCombo.Items)

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using ChromeCast;
 using MediaPlayerInterface;
 using MoviePosterCommon;
 using Newtonsoft.Json;
@@ -618,14 +619,30 @@ namespace MoviePoster
             updateStatusMessage(message);
         }
 
+        private CastDevice castDevice;
+
         public async void stopCast()
         {
+            if (castDevice != null)
+            {
+                castDevice.Stop();
+                castDevice = null;
+            }
             return;
         }
 
+        /// <summary>
+        /// Hands this display's web page (getURL) to the cast device of that name, if one is found.
+        /// </summary>
         public async void startCast(string castdevicename)
         {
-           
+            castDevice = CastDevices.Find().FirstOrDefault(d => d.Name == castdevicename);
+            if (castDevice == null)
+            {
+                PosterController.LogWriter.WriteLine("Cast device not found: " + castdevicename);
+                return;
+            }
+            castDevice.Show(getURL());
             return;
         }
         public void setAutoStartCast(bool autostart)
