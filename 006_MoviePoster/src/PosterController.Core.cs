@@ -55,7 +55,7 @@ namespace MoviePoster
         private PosterDisplayObject display;
         private string currentPosterImdb, previewUrl, currentlyplaying;
         private PosterDisplayHeader posterStatus;
-        private int volume, downloadsInProgress, movieindex, postersSinceTrailer, postersSinceUserPoster, postersSinceTrivia, postersSinceShowtimes, displaygroupindex, viewcount;
+        private int volume = 100, downloadsInProgress, movieindex, postersSinceTrailer, postersSinceUserPoster, postersSinceTrivia, postersSinceShowtimes, displaygroupindex, viewcount;
         private displayGroup nextgrp;
         private List<ShowtimeBox.ShowTimeObject> showTimeObjectList;
         private List<ShowtimeBox.showtimeinstance> showTimeinstanceList;

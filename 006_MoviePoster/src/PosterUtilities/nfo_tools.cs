@@ -2887,7 +2887,7 @@ namespace PosterUtilities
 
         public static string getUserPosterLocation()
         {
-            string defaultpath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\Cache\\Custom\\";
+            string defaultpath = locations.customCacheLocation;
 
             string retPath = "";
 
@@ -4131,9 +4131,7 @@ namespace PosterUtilities
                 {
                     PosterDisplayObject pdo = ImportPosterDisplayObject(f, true);
                     string curNfo = f;
-                    // The thumbnail is joined to the cache path by plain string concatenation, so
-                    // the cache location must end with a separator.
-                    string curThumb = locations.movieCacheLocation + pdo.thumbnail.TrimStart('/');
+                    string curThumb = System.IO.Path.Combine(locations.movieCacheLocation, pdo.thumbnail.TrimStart('/'));
                     List<string> trail = Directory.GetFiles(locations.movieCacheLocation, pdo.imdbid + "*-trailer.*").ToList();
                     string newPath = System.IO.Path.Combine(locations.movieCacheLocation, pdo.imdbid + "-" + MakeValidFileName(pdo.title) + "\\");
 
@@ -5649,7 +5647,7 @@ namespace PosterUtilities
         private static List<displayGroupConfig> resetDisplayGroupConfig()
         {
             setDefaultFileContent(Path.Combine(locations.systemLocation, "displaygroupconfig.xml"),
-                                    MoviePoster.Properties.Settings.Default.defaultDisplayConfig);
+                                    MoviePoster.Properties.Settings.Default.defaultDisplayGroupConfig);
 
             return getDisplayGroupConfig();
         }
