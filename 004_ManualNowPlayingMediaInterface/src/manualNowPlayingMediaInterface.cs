@@ -10,6 +10,7 @@ using System.Drawing.Drawing2D;
 using MediaPlayerInterface.MediaPlayerInterface;
 using ManualNowPlayingMediaInterface;
 using System.Timers;
+using MoviePosterCommon;
 
 namespace ManualNowPlayingMediaInterface
 {
@@ -248,6 +249,16 @@ namespace ManualNowPlayingMediaInterface
             }
         }
 
+        public event EventHandler testMediaPlayerConnectionStatusChanged;
+        protected virtual void OnTestMediaPlayerConnectionStatusChanged(EventArgs e)
+        {
+            EventHandler handler = testMediaPlayerConnectionStatusChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
         /// <summary>
         /// the connection status event transaction agruments
         /// </summary>
@@ -449,7 +460,7 @@ namespace ManualNowPlayingMediaInterface
         /// </summary>
         /// <param name="command">The command.</param>
         /// <param name="args">The args.</param>
-        public void executeCommand(string command, string[] args)
+        public string executeCommand(string command, string[] args)
         {
             // The command name is matched without regard to case; any other name does nothing.
             switch (command.ToLower())
@@ -476,6 +487,7 @@ namespace ManualNowPlayingMediaInterface
                     secsRemaining = 0;
                     break;
             }
+            return "";
         }
 
         #endregion
@@ -528,10 +540,10 @@ namespace ManualNowPlayingMediaInterface
                 TimeSpan t = new TimeSpan(0, 0, (int)(progress * (int)runTime));
                 TimeSpan maxt = new TimeSpan(0, 0, (int)runTime);
                 // The start time is worked backwards from the current clock, and the finish time
-                // is that start plus the full duration; both are formatted like "9:05 PM".
+                // is that start plus the full duration.
                 DateTime st = DateTime.Now.Subtract(t);
-                playerStat.finishTime = st.Add(maxt).ToString("h:mm tt");
-                playerStat.startTime = st.ToString("h:mm tt");
+                playerStat.finishTime = st.Add(maxt);
+                playerStat.startTime = st;
 
                 playerStat.file = imdbid;
             }
@@ -539,8 +551,8 @@ namespace ManualNowPlayingMediaInterface
             {
                 Console.WriteLine("Error in GetPlayer Progress - " + ex.Message);
                 playerStat.progress = 0;
-                playerStat.startTime = "";
-                playerStat.finishTime = "";
+                playerStat.startTime = default(DateTime);
+                playerStat.finishTime = default(DateTime);
             }
             return playerStat;
         }
@@ -549,7 +561,7 @@ namespace ManualNowPlayingMediaInterface
         /// Sets the plugin config location.
         /// </summary>
         /// <param name="configRootPath"></param>
-        public void setPluginConfigLocation(string configRootPath)
+        public void setPluginConfigLocation(string configRootPath, int instance)
         {
             // All plugin files live in a ManualNowPlaying folder under the root passed in, and
             // loadSettings reads from that same folder.
@@ -748,6 +760,28 @@ namespace ManualNowPlayingMediaInterface
             }
 
             return mart;
+        }
+
+        public bool getlistfromlibrary()
+        {
+            return false;
+        }
+
+        public List<posterListObject> getPosterLibrary()
+        {
+            return new List<posterListObject>();
+        }
+
+        /// <summary>
+        /// There is no player to reach, so the test always succeeds.
+        /// </summary>
+        public PluginTestResult testConnection(MediaPlayerSettings settings)
+        {
+            MediaPlayerInterface.connectionStatusEventArgs connStat = new MediaPlayerInterface.connectionStatusEventArgs();
+            connStat.isConnected = true;
+            connStat.connectedHostProperties = getConnectedHostProperties().Result;
+            OnTestMediaPlayerConnectionStatusChanged(connStat);
+            return new PluginTestResult(true, connStat.connectedHostProperties);
         }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using MediaPlayerInterface;
+using MoviePosterCommon;
 
 namespace ManualNowPlayingMediaInterface
 {

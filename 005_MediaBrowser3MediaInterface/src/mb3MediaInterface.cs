@@ -16,11 +16,11 @@ using MediaBrowser.Model.Querying;
 using MediaBrowser.Model.Dto;
 using MediaBrowser.Model.Dlna;
 using MediaBrowser.Model.Logging;
-using MediaBrowser.Model.Configuration;
 
 using MediaBrowser.Model.System;
 using MediaBrowser.Model.Session;
 using MediaPlayerInterface;
+using MoviePosterCommon;
 
 namespace MediaBrowser3MediaInterface
 {
@@ -51,6 +51,7 @@ namespace MediaBrowser3MediaInterface
         public event EventHandler showTrailer;
         public event EventHandler hideTrailer;
         public event EventHandler mediaPlayerConnectionStatusChanged;
+        public event EventHandler testMediaPlayerConnectionStatusChanged;
 
 
         //Media Player Client Properties
@@ -93,7 +94,7 @@ namespace MediaBrowser3MediaInterface
             Device d = new Device() { DeviceName = mb3MediaInterface.deviceName, DeviceId = mb3MediaInterface.clientID };
 
             CryptographyProvider cp = new CryptographyProvider();
-            playStatus = playbackStatus.Stopped;
+            playStatus = playbackStatus.stopped;
             try
             {
                 ILogger l = new NullLogger();
@@ -178,6 +179,14 @@ namespace MediaBrowser3MediaInterface
                 mbCSC(this, e);
         }
 
+        protected virtual void OnTestMediaPlayerConnectionStatusChanged(EventArgs e)
+        {
+            // Copy to a temporary variable to be thread-safe.
+            EventHandler mbTCSC = testMediaPlayerConnectionStatusChanged;
+            if (mbTCSC != null)
+                mbTCSC(this, e);
+        }
+
         //Returns true if we have a valid connection to a Player
         public bool InitInterface()
         {
@@ -190,7 +199,7 @@ namespace MediaBrowser3MediaInterface
                 Device d = new Device() { DeviceName = mb3MediaInterface.deviceName, DeviceId = mb3MediaInterface.clientID };
 
                 CryptographyProvider cp = new CryptographyProvider();
-                playStatus = playbackStatus.Stopped;
+                playStatus = playbackStatus.stopped;
                 ILogger l = new NullLogger();
 
                 
@@ -222,8 +231,9 @@ namespace MediaBrowser3MediaInterface
             return true;
         }
 
-        public void executeCommand(string command, string[] args)
+        public string executeCommand(string command, string[] args)
         {
+            return "";
         }
 
         private void mediaPlayerClient_RemoteLoggedOut(object sender, MediaBrowser.Model.Events.GenericEventArgs<MediaBrowser.Model.ApiClient.RemoteLogoutReason> e)
@@ -287,20 +297,20 @@ namespace MediaBrowser3MediaInterface
                 //Raise events if the play state has changed
                 try
                 {
-                    if (playStatus != playbackStatus.Playing && getPlaybackStatus() == playbackStatus.Playing)
+                    if (playStatus != playbackStatus.playing && getPlaybackStatus() == playbackStatus.playing)
                     {
-                        playStatus = playbackStatus.Playing;
+                        playStatus = playbackStatus.playing;
 
                         playbackEventArgs pe = new playbackEventArgs();
-                        pe.status = playbackStatus.Playing;
+                        pe.status = playbackStatus.playing;
                         OnPlaybackStarted(pe);
                     }
-                    else if (playStatus != playbackStatus.Stopped && getPlaybackStatus() == playbackStatus.Stopped)
+                    else if (playStatus != playbackStatus.stopped && getPlaybackStatus() == playbackStatus.stopped)
                     {
-                        playStatus = playbackStatus.Stopped;
+                        playStatus = playbackStatus.stopped;
 
                         playbackEventArgs pe = new playbackEventArgs();
-                        pe.status = playbackStatus.Stopped;
+                        pe.status = playbackStatus.stopped;
                         OnPlaybackStopped(pe);
                     }
                 }
@@ -317,7 +327,7 @@ namespace MediaBrowser3MediaInterface
 
         public playbackStatus getPlaybackStatus()
         {
-            playbackStatus status = playbackStatus.Stopped;
+            playbackStatus status = playbackStatus.stopped;
             try
             {
                 SessionQuery sq=new SessionQuery();
@@ -338,9 +348,9 @@ namespace MediaBrowser3MediaInterface
                         bool InTheater = si.NowPlayingItem != null && si.NowPlayingItem.Type=="Movie" ? true : false;
 
                         //Lets toss in some logic to try to determine if the player is in theater mode
-                        if (InTheater) { status = playbackStatus.Playing; }
-                        else if (si.PlayState.IsPaused) { status = playbackStatus.Paused; }
-                        else { status = playbackStatus.Stopped; }
+                        if (InTheater) { status = playbackStatus.playing; }
+                        else if (si.PlayState.IsPaused) { status = playbackStatus.paused; }
+                        else { status = playbackStatus.stopped; }
                     }
                 }
 
@@ -412,8 +422,8 @@ namespace MediaBrowser3MediaInterface
 
                                 thisPlayerProgress.progress = Convert.ToDouble(pos)/Convert.ToDouble(duration)*100;
                                 DateTime posFinish = (DateTime.Now).Subtract(new TimeSpan(si.PlayState.PositionTicks.Value));
-                                thisPlayerProgress.finishTime = (DateTime.Now).Add(new TimeSpan(si.NowPlayingItem.RunTimeTicks.Value)).ToString("h:mm tt");
-                                thisPlayerProgress.startTime = posFinish.ToString("h:mm tt");
+                                thisPlayerProgress.finishTime = posFinish.Add(new TimeSpan(si.NowPlayingItem.RunTimeTicks.Value));
+                                thisPlayerProgress.startTime = posFinish;
                                 thisPlayerProgress.duration = dur;
                                 thisPlayerProgress.file = si.NowPlayingItem.Id;
                                 
@@ -428,8 +438,8 @@ namespace MediaBrowser3MediaInterface
             {
                 Console.WriteLine("Error in GetPlayer Progress - " + e.Message);
                 thisPlayerProgress.progress = 0;
-                thisPlayerProgress.startTime = "";
-                thisPlayerProgress.finishTime = "";
+                thisPlayerProgress.startTime = default(DateTime);
+                thisPlayerProgress.finishTime = default(DateTime);
 
             }
             return thisPlayerProgress;
@@ -440,7 +450,7 @@ namespace MediaBrowser3MediaInterface
 
         #region Settings
 
-        public void setPluginConfigLocation(string configRootPath)
+        public void setPluginConfigLocation(string configRootPath, int instance)
         {
             ConfigRootLocation = Path.Combine(configRootPath, "MediaBrowser3");
 
@@ -756,6 +766,42 @@ namespace MediaBrowser3MediaInterface
             catch
             { }
             return theseartworks;
+        }
+
+        public bool getlistfromlibrary()
+        {
+            return false;
+        }
+
+        public List<posterListObject> getPosterLibrary()
+        {
+            return new List<posterListObject>();
+        }
+
+        // Tries the settings being edited with a client of their own; the live client is left alone
+        public PluginTestResult testConnection(MediaPlayerSettings settings)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (MediaPlayerSetting mps in settings.settingsList)
+                values[mps.settingName] = mps.settingData;
+
+            MediaPlayerInterface.connectionStatusEventArgs result = new MediaPlayerInterface.connectionStatusEventArgs();
+            result.connectedHostProperties = "";
+            try
+            {
+                Device d = new Device() { DeviceName = mb3MediaInterface.deviceName, DeviceId = mb3MediaInterface.clientID };
+                ApiClient testClient = new ApiClient(new NullLogger(), "http://" + values["serveraddress"] + ":" + values["serverport"], mb3MediaInterface.clientName, d, "", new CryptographyProvider());
+                testClient.SetAuthenticationInfo(values["apikey"]);
+                SystemInfo si = testClient.GetSystemInfoAsync().Result;
+                result.isConnected = true;
+                result.connectedHostProperties = "MediaBrowserServer " + si.Version + " on " + si.ServerName;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("MediaBrowser3 connection test failed: " + e.Message);
+            }
+            OnTestMediaPlayerConnectionStatusChanged(result);
+            return new PluginTestResult(result.isConnected, result.connectedHostProperties);
         }
     }
 }

@@ -113,6 +113,7 @@ namespace PlexMediaInterface
                 pdo.runtime = new DateTime(vid.Duration).ToShortTimeString();
 
 
+                pdo.cast = new System.Collections.Generic.Dictionary<string, string>();
                 foreach (var m in vid.Roles)
                 {
 

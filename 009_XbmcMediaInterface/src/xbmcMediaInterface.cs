@@ -948,6 +948,7 @@ namespace XbmcMediaInterface
             try
             {
                 listenForMediaPlayer = false;
+                xbmcNetworking.stopListening();
                 // Thread.Abort ends the loop; with no thread started the catch only logs.
                 listenThread.Abort();
             }
