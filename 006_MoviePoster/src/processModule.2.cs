@@ -856,9 +856,9 @@ namespace MoviePoster
                                     String id = value[0];
                                     if (id.ToLower().StartsWith("tt"))
                                     {
-                                      nfo_tools.cacheMovieFromTMDB(controller.statusMessages, id, MoviePoster.Properties.Settings.Default.preferUHDposters, value[1],null);
+                                      nfo_tools.cacheMovieFromTMDB(controller.statusMessages, id, MoviePoster.Properties.Settings.Default.preferUHDposters, MoviePoster.Properties.Settings.Default.language, value[1]);
                                     }
-                                    else if (id.ToLower().StartsWith("gb"))
+                                    else if (id.ToLower().StartsWith("gdb"))
                                     {
                                         nfo_tools.cacheGame(controller.statusMessages, id, value[1].ToLower().Replace("/scale_tiny/", "/original/"));
                                     }
@@ -877,7 +877,7 @@ namespace MoviePoster
                                 case "showOnDisplay":
                                     string display = value[0];
                                     string imdbID = value[1];
-                                    controller.showPosterOnDisplayGroup(display, imdbID);
+                                    controller.showPosterOnDisplayGroup(imdbID, display);
                                     break;
                             }
                         }

@@ -472,10 +472,10 @@ namespace MoviePoster
                 }
             }
             //Get posters for game
-            else if (searchstring.ToLower().StartsWith("gb"))
+            else if (searchstring.ToLower().StartsWith("gdb"))
             {
               
-                    foreach (String p in xbox360MediaInterface.giantBomb.getAlternatePosters(Convert.ToInt32(searchstring.Replace("gb", ""))))
+                    foreach (String p in xbox360MediaInterface.giantBomb.getAlternatePosters(Convert.ToInt32(searchstring.Replace("gdb", ""))))
                     {
                         returnHTML += "<li class=\"movie\"  id=\"" + WebUtility.HtmlEncode(searchstring) + "\"  title=\"" + p + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + p + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3> </h3></a></li>";
                         

@@ -169,11 +169,11 @@ namespace MoviePoster
                     // id, whatever the type.
                     mediaFlags.AddRange(ImageGetter.getFanartTVMovieArt(movieid, "", "", Type));
                 }
-                else if(movieid.ToLower().StartsWith("gb"))
+                else if(movieid.ToLower().StartsWith("gdb"))
                 {
-                    // A "gb" id carries a numeric part: "gb123" looks up 123. A non-numeric
+                    // A "gdb" id carries a numeric part: "gdb123" looks up 123. A non-numeric
                     // remainder makes Convert.ToInt32 throw.
-                    foreach (string img in xbox360MediaInterface.giantBomb.getAlternatePosters(Convert.ToInt32(movieid.Replace("gb",""))))
+                    foreach (string img in xbox360MediaInterface.giantBomb.getAlternatePosters(Convert.ToInt32(movieid.Replace("gdb",""))))
                         {
                             results = results + "<li class=\"movie\"  id=\"" + movieid + "\"  title=\"" + img + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + img + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3> </h3></a></li>";
                             mediaFlagJSON m = new mediaFlagJSON(img, img, img, "image", 0);
