@@ -111,8 +111,9 @@ namespace MoviePoster
 
         private void learnButton_Click(object sender, RoutedEventArgs e)
         {
-            // The 5 second timer is never started here, so it does not limit this learn request.
             learnMode = true;
+            timer.Stop();
+            timer.Start();
         }
     }
 }

@@ -1379,7 +1379,7 @@ namespace MoviePoster
                 }
                 // A user-chosen header overrides the computed one; headerStatus follows whichever
                 // banner is shown so the banner cycle knows if one is set.
-                if (display.userHeader == PosterDisplayHeader.None)
+                if (display.userHeader == PosterDisplayHeader.undefined)
                 {
                     changeHeaderImage(ImageGetter.getHeaderImage(display.header));
                     headerStatus = display.header;

@@ -10,20 +10,28 @@ using WatTmdb.V3;
 
 namespace MoviePosterCommon
 {            
+    // The files spell one header, media type or trailer type in several ways: each other
+    // spelling shares the value of the name it stands for.
     public enum PosterDisplayHeader { undefined = 0, nowPlaying = 1, comingSoon = 2, welcome = 3, none = 4, featuring = 5, user = 6,
-        Blank, COMINGSOON, COMING_SOON, ComingSoon, ComingSoonheader, Default, Defaultheader,
-        FEATURING, Featuring, Featuringheader, MOVIELIST, MovNowPlaying, MovTrailers, NEW, NONE,
-        NOWPLAYING, NOWSHOWING, NOW_PLAYING, Noheader, None, NotSet, NowPlaying, NowPlayingheader,
-        NowPosting, Now_Playing, Rules, SimilarHeader, SonarrOnDeckGrid, Specials, THEATERLOGO,
-        Theater, TheaterInfo, Title, USERDEFINED, Undefined, Unknown, Userheader, WELCOME, Welcome,
-        Welcomeheader, banner, custom, headerPoster, in_theaters, movieInProgress, now_playing,
-        nowplaying, opacityoff, pressH, quote, trivia, unknown };
-    public enum PosterDisplayMediaType { movie, audio, video, movie3d, game, other, trivia, home,
-        Game, Movie, Music, Special, TV, Theater, TheaterInfo, imsgram, in_theaters,
-        mediaTypeEpisode, mediaTypeMovie, music, tv, unknown };
+        MOVIELIST, MovNowPlaying, MovTrailers, NowPosting, SimilarHeader, SonarrOnDeckGrid, Specials,
+        TheaterInfo, Title, headerPoster, opacityoff, pressH, quote, trivia,
+        Default = undefined, Defaultheader = undefined, NotSet = undefined, Undefined = undefined,
+        Unknown = undefined, unknown = undefined,
+        NOWPLAYING = nowPlaying, NOWSHOWING = nowPlaying, NOW_PLAYING = nowPlaying, NowPlaying = nowPlaying,
+        NowPlayingheader = nowPlaying, Now_Playing = nowPlaying, now_playing = nowPlaying,
+        nowplaying = nowPlaying, movieInProgress = nowPlaying,
+        COMINGSOON = comingSoon, COMING_SOON = comingSoon, ComingSoon = comingSoon, ComingSoonheader = comingSoon,
+        WELCOME = welcome, Welcome = welcome, Welcomeheader = welcome, Rules = welcome, Theater = welcome,
+        THEATERLOGO = welcome, in_theaters = welcome, banner = welcome,
+        NONE = none, None = none, Noheader = none, Blank = none,
+        FEATURING = featuring, Featuring = featuring, Featuringheader = featuring, NEW = featuring,
+        USERDEFINED = user, Userheader = user, custom = user };
+    public enum PosterDisplayMediaType { movie, audio, video, movie3d, game, other, trivia, home, TV, imsgram, unknown,
+        Movie = movie, mediaTypeMovie = movie, Music = audio, music = audio, Game = game, Special = trivia,
+        Theater = home, TheaterInfo = home, in_theaters = home, tv = TV, mediaTypeEpisode = TV };
     
-    public enum PosterDisplayTrailerType { local, youTube, none,
-        Local, Music, Online, Stream, XBMCTV, YouTube, Youtube, youtube };    
+    public enum PosterDisplayTrailerType { local, youTube, none, Music, Stream, XBMCTV,
+        Local = local, YouTube = youTube, Youtube = youTube, youtube = youTube, Online = youTube };    
 
     public class PosterDisplayObject : IDisposable
     {
