@@ -26,18 +26,6 @@ namespace MediaPlayerInterface
             this.duration = duration;
         }
 
-        /// <summary>Times given as text; text that is no time (e.g. "") leaves the time unknown.</summary>
-        public playerProgress(double progress, string startTime, string finishTime, string file, string duration)
-            : this(progress, parseTime(startTime), parseTime(finishTime), file, duration)
-        {
-        }
-
-        static DateTime parseTime(string time)
-        {
-            DateTime t;
-            return DateTime.TryParse(time, out t) ? t : default(DateTime);
-        }
-
         /// <summary>Same progress, times, file and duration.</summary>
         public bool equals(playerProgress other)
         {

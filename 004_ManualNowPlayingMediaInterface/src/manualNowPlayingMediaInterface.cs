@@ -499,7 +499,7 @@ namespace ManualNowPlayingMediaInterface
         /// </summary>
         public async Task<playerProgress> getPlayerProgress()
         {
-            playerProgress playerStat = new playerProgress(0.0, "", "", "", "");
+            playerProgress playerStat = new playerProgress(0.0, new DateTime(), new DateTime(), "", "");
 
             try
             {

@@ -395,7 +395,7 @@ namespace MediaBrowser3MediaInterface
 
         public async Task<playerProgress> getPlayerProgress()
         {
-            playerProgress thisPlayerProgress = new playerProgress(0, "", "", "", "");
+            playerProgress thisPlayerProgress = new playerProgress(0, new DateTime(), new DateTime(), "", "");
             try
             {
                 SessionQuery sq=new SessionQuery();

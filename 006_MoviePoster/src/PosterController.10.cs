@@ -538,7 +538,7 @@ namespace MoviePoster
             try
             {
 
-                if (posterStatus == PosterDisplayHeader.nowplaying)
+                if (posterStatus == PosterDisplayHeader.Now_Playing)
                 {
 
                     try
@@ -706,7 +706,7 @@ namespace MoviePoster
                     {
 
                     }
-                    // While the header is not nowplaying, the time display is cleared on every
+                    // While the header is not Now_Playing, the time display is cleared on every
                     // tick and the remembered progress is reset to empty.
                     currentPlayerProgress = new playerProgress(0, new DateTime(), new DateTime(), "", "");
                 }

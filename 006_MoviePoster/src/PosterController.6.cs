@@ -809,7 +809,7 @@ namespace MoviePoster
 
                 // A now-playing header is shown even without an imdb id, so media with no database
                 // match still takes over the screens.
-                if (!string.IsNullOrWhiteSpace(display.imdbid) || display.header == MoviePosterCommon.PosterDisplayHeader.movieInProgress)
+                if (!string.IsNullOrWhiteSpace(display.imdbid) || display.header == MoviePosterCommon.PosterDisplayHeader.nowplaying)
                 {
                     foreach (displayGroup g in DisplayGroups)
                     {

@@ -5,24 +5,9 @@ using System.Collections.Generic;
 
 namespace XBMCRPC.Video12
 {
-    public class Streams
+    /// <summary>The stream details are the same in both schemas.</summary>
+    public class Streams : XBMCRPC.Video.Streams
     {
-        public audioItem[] audio { get; set; }
-        public videoItem[] video { get; set; }
-
-        public class audioItem
-        {
-            public string codec { get; set; }
-            public int channels { get; set; }
-        }
-
-        public class videoItem
-        {
-            public double aspect { get; set; }
-            public string codec { get; set; }
-            public int duration { get; set; }
-            public int height { get; set; }
-        }
     }
 }
 
