@@ -1645,6 +1645,7 @@ namespace MoviePoster
         /// </summary>
         public void showTheaterInfo()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => showTheaterInfo()); return; }
             
             stopTrailer();
             stopMotionPosterMP();
@@ -2347,6 +2348,7 @@ namespace MoviePoster
 
         public void showTrailer(String TrailerUrl)
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => showTrailer(TrailerUrl)); return; }
             
             if (MPlayerWPFControlgrid.Visibility == System.Windows.Visibility.Hidden)
             {
@@ -2497,15 +2499,18 @@ namespace MoviePoster
 
         public void pausePosters()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => pausePosters()); return; }
             PlayPauseControlImage.Source = new BitmapImage(new Uri(@"Images\buttons\OSDPauseNF.png", UriKind.Relative));
         }
 
         public void unPausePosters()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => unPausePosters()); return; }
             PlayPauseControlImage.Source = new BitmapImage(new Uri(@"Images\buttons\OSDPlayNF.png", UriKind.Relative));
         }
         public void minimize()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => minimize()); return; }
             
             if (this.WindowState != WindowState.Minimized)
             {

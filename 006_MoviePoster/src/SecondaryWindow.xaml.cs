@@ -1615,6 +1615,7 @@ namespace MoviePoster
 
         public void showTheaterInfo()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => showTheaterInfo()); return; }
             stopTrailer();
             stopMotionPosterMP();
             stopMotionPosterWB();
@@ -2222,6 +2223,7 @@ namespace MoviePoster
 
         public void showTrailer(String TrailerUrl)
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => showTrailer(TrailerUrl)); return; }
             if (MPlayerWPFControlgrid.Visibility == Visibility.Hidden)
             {
                 PosterController.LogWriter.WriteLine("Show Trailer");
@@ -2368,14 +2370,17 @@ namespace MoviePoster
         
         public void pausePosters()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => pausePosters()); return; }
             PlayPauseControlImage.Source = new BitmapImage(new Uri(@"Images\buttons\OSDPauseNF.png", UriKind.Relative));
         }
         public void unPausePosters()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => unPausePosters()); return; }
             PlayPauseControlImage.Source = new BitmapImage(new Uri(@"Images\buttons\OSDPlayNF.png", UriKind.Relative));
         }
         public void minimize()
         {
+            if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => minimize()); return; }
             if(WindowState != WindowState.Minimized){
                 previousWindowState = WindowState;
                 WindowState = WindowState.Minimized;

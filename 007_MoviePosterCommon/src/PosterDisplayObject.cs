@@ -13,13 +13,13 @@ namespace MoviePosterCommon
     // The files spell one header, media type or trailer type in several ways: each other
     // spelling shares the value of the name it stands for.
     public enum PosterDisplayHeader { undefined = 0, nowPlaying = 1, comingSoon = 2, welcome = 3, none = 4, featuring = 5, user = 6,
-        MOVIELIST, MovNowPlaying, MovTrailers, NowPosting, SimilarHeader, SonarrOnDeckGrid, Specials,
+        MOVIELIST, MovTrailers, NowPosting, SimilarHeader, SonarrOnDeckGrid, Specials,
         TheaterInfo, Title, headerPoster, opacityoff, pressH, quote, trivia,
         Default = undefined, Defaultheader = undefined, NotSet = undefined, Undefined = undefined,
         Unknown = undefined, unknown = undefined,
         NOWPLAYING = nowPlaying, NOWSHOWING = nowPlaying, NOW_PLAYING = nowPlaying, NowPlaying = nowPlaying,
         NowPlayingheader = nowPlaying, Now_Playing = nowPlaying, now_playing = nowPlaying,
-        nowplaying = nowPlaying, movieInProgress = nowPlaying,
+        nowplaying = nowPlaying, movieInProgress = nowPlaying, MovNowPlaying = nowPlaying,
         COMINGSOON = comingSoon, COMING_SOON = comingSoon, ComingSoon = comingSoon, ComingSoonheader = comingSoon,
         WELCOME = welcome, Welcome = welcome, Welcomeheader = welcome, Rules = welcome, Theater = welcome,
         THEATERLOGO = welcome, in_theaters = welcome, banner = welcome,

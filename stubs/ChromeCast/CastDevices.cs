@@ -1,6 +1,6 @@
 // Plain stand-in for a cast device (a networked receiver that shows a web page): no receiver or
-// cast protocol is built here. Find() finds no device on this machine; a device takes a URL to
-// show and keeps it until Stop().
+// cast protocol is built here. Find() gives one stand-in device, named as such; a device takes a
+// URL to show and keeps it until Stop().
 using System.Collections.Generic;
 
 namespace ChromeCast
@@ -30,9 +30,11 @@ namespace ChromeCast
 
     public static class CastDevices
     {
+        private static readonly CastDevice standIn = new CastDevice("Stand-in cast device (not a real receiver)");
+
         public static List<CastDevice> Find()
         {
-            return new List<CastDevice>();
+            return new List<CastDevice> { standIn };
         }
     }
 }
