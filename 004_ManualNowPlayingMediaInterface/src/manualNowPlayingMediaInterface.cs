@@ -593,6 +593,7 @@ namespace ManualNowPlayingMediaInterface
             pluginSettings.settingsList = settingsList;
             pluginSettings.pluginName = "ManualNowPlaying";
             pluginSettings.fileLocation = ConfigRootLocation;
+            pluginSettings.plugin = this;
 
             foreach (MediaPlayerSetting intSetting in settingsList)
             {

@@ -292,6 +292,12 @@ namespace MediaBrowser3MediaInterface
 
         private async void listenForMediaPlayerNotifications()
         {
+            //notify whether the server answers so it shows online status
+            MediaPlayerInterface.connectionStatusEventArgs connStat = new MediaPlayerInterface.connectionStatusEventArgs();
+            connStat.connectedHostProperties = getConnectedHostProperties().Result;
+            connStat.isConnected = connStat.connectedHostProperties.Length > 0;
+            OnMediaPlayerConnectionStatusChanged(connStat);
+
             while (true)
             {
                 //Raise events if the play state has changed
@@ -474,6 +480,7 @@ namespace MediaBrowser3MediaInterface
             pluginSettings.settingsList = fromSetFile;
             pluginSettings.pluginName = "MediaBrowser3";
             pluginSettings.fileLocation = ConfigRootLocation;
+            pluginSettings.plugin = this;
 
             foreach (MediaPlayerSetting mps in fromSetFile)
             {

@@ -79,7 +79,7 @@ var commands = {
     updateLoadingStatus: function (a) { $('loading').hidden = a != 'True'; },
     updateDownloadStatus: function (a) { $('downloading').hidden = a != 'True'; },
     UpdateRegistrationStatus: function (a) { setText('rtext', a); },
-    UpdateStatusMessage: message,
+    UpdateStatusMessage: function (a) { setText('statusmessage', a); $('statusmessage').hidden = !a; },
     ShowUpdateMessage: function (a) { message('Update available: ' + a); },
     ShowMessageBox: message,
     UpdateTime: function (a) {

@@ -672,7 +672,7 @@ namespace MoviePoster
                                     handleShowWebPage(data);
                                     break;
                                 case "SetCustomList":
-                                    handleSetCustomList(data);
+                                    handleSetCustomList(WebUtility.UrlDecode(data));
                                     break;
                                 case "Control":
                                     handleControl(data);

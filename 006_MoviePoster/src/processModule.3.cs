@@ -31,7 +31,7 @@ namespace MoviePoster
                 {
                     string key = match.Groups[1].Value;
                     string value = match.Groups[2].Value;
-                    searchstring = value;
+                    searchstring = WebUtility.UrlDecode(value);
                 }
             }
             String returnHTML = "";
@@ -77,7 +77,7 @@ namespace MoviePoster
                 {
                     string key = match.Groups[1].Value;
                     string value = match.Groups[2].Value;
-                    searchstring = value;
+                    searchstring = WebUtility.UrlDecode(value);
                 }
             }
 

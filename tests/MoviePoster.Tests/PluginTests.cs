@@ -61,11 +61,13 @@ namespace MoviePoster.Tests
             var events = new List<string>();
             plugin.PlaybackStarted += (s, e) => { lock (events) events.Add("started"); };
             plugin.PlaybackStopped += (s, e) => { lock (events) events.Add(e == null ? "cleared" : "stopped"); };
+            Plugins.Configure(plugin);
             plugin.InitInterface();
             plugin.startListening();
             try
             {
-                Assert.Equal("", plugin.executeCommand("start", new[] { "tt0111161", "100" }));
+                // as the settings tab sends a command, through the plug-in its settings name
+                Assert.Equal("", plugin.getSettings().plugin.executeCommand("start", new[] { "tt0111161", "100" }));
                 Assert.Equal(playbackStatus.playing, plugin.getPlaybackStatus());
                 Plugins.WaitFor(() => { lock (events) return events.Contains("started"); });
 
@@ -138,6 +140,13 @@ namespace MoviePoster.Tests
             using (var server = Server(() => sessions, tokens))
             {
                 var plugin = Plugin(server);
+                var connection = new List<connectionStatusEventArgs>();
+                plugin.mediaPlayerConnectionStatusChanged += (s, e) => { lock (connection) connection.Add((connectionStatusEventArgs)e); };
+                plugin.startListening();
+                Plugins.WaitFor(() => { lock (connection) return connection.Count > 0; });
+                plugin.stopListening();
+                Assert.True(connection[0].isConnected);
+                Assert.Equal("MediaBrowserServer 3.0.5 on Den", connection[0].connectedHostProperties);
 
                 sessions = "[" + session("OTHER", "Episode", true) + "," + session("KIOSK", "Movie", false) + "]";
                 Assert.Equal(playbackStatus.playing, plugin.getPlaybackStatus());
@@ -177,9 +186,10 @@ namespace MoviePoster.Tests
                 plugin.testMediaPlayerConnectionStatusChanged += (s, e) => results.Add((connectionStatusEventArgs)e);
                 MediaPlayerSettings settings = plugin.getSettings();
 
-                Assert.True(plugin.testConnection(settings).success);
+                // as the settings tab's Test button calls it
+                Assert.True(settings.plugin.testConnection(settings).success);
                 settings.settingsList.Single(s => s.settingName == "serverport").settingData = LocalServer.FreePort().ToString();
-                Assert.False(plugin.testConnection(settings).success);
+                Assert.False(settings.plugin.testConnection(settings).success);
 
                 Assert.Equal(new[] { true, false }, results.Select(r => r.isConnected));
                 Assert.Equal("MediaBrowserServer 3.0.5 on Den", results[0].connectedHostProperties);
