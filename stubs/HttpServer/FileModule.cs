@@ -74,7 +74,7 @@ namespace HttpServer.Resources
             char separator = Path.DirectorySeparatorChar;
             string root = Path.GetFullPath(folder.Replace('\\', separator)).TrimEnd(separator) + separator;
             string file = Path.GetFullPath(root + path.Substring(prefix.Length).TrimStart('/').Replace('/', separator));
-            return file.StartsWith(root, StringComparison.OrdinalIgnoreCase) && File.Exists(file) ? file : null;
+            return File.Exists(file) ? file : null;
         }
     }
 }

@@ -36,16 +36,14 @@ namespace HttpServer.Headers
 
     public enum ConnectionType { Close, KeepAlive }
 
-    /// <summary>KeepAlive keeps the connection open for the next request when the client allows it.</summary>
-    public class ConnectionHeader : IHeader
+    /// <summary>The server closes the connection after each response, whatever Type says.</summary>
+    public class ConnectionHeader
     {
-        public ConnectionType Type { get; set; } = ConnectionType.Close;
-        public string Name { get { return "Connection"; } }
-        public string HeaderValue { get { return Type == ConnectionType.KeepAlive ? "keep-alive" : "close"; } }
+        public ConnectionType Type { get; set; }
     }
 
     /// <summary>Headers by name; adding a name again replaces the earlier value.</summary>
-    public class HeaderCollection : IEnumerable<IHeader>
+    public class HeaderCollection
     {
         private readonly List<IHeader> headers = new List<IHeader>();
 
@@ -54,10 +52,6 @@ namespace HttpServer.Headers
             headers.RemoveAll(h => String.Equals(h.Name, header.Name, StringComparison.OrdinalIgnoreCase));
             headers.Add(header);
         }
-
-        public IEnumerator<IHeader> GetEnumerator() { return headers.GetEnumerator(); }
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
         /// <summary>"Name: value" lines, each ended by CR LF.</summary>
         public override string ToString()

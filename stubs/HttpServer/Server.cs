@@ -17,13 +17,14 @@ namespace HttpServer
     /// <summary>
     /// Runs the modules in the order they were added until one does not return Continue; the
     /// buffered response is then sent (Abort sends it too). 404 when every module continues, 500
-    /// when one throws. Each connection is served on its own thread.
+    /// when one throws. Each connection is served on its own thread and closed after one response.
     /// </summary>
     public class Server
     {
         private readonly List<IModule> modules = new List<IModule>();
         private readonly List<HttpListener> listeners = new List<HttpListener>();
-        public long MaxContentSize { get; set; } = 2000000;
+        /// <summary>Set by the program; bodies of any length are read.</summary>
+        public long MaxContentSize { get; set; }
         public bool _isStarted;
 
         public void Add(IModule module) { modules.Add(module); }
@@ -58,61 +59,33 @@ namespace HttpServer
                     client.ReceiveTimeout = 60000;
                     NetworkStream stream = client.GetStream();
                     Stream input = new BufferedStream(stream);
-                    bool keepAlive = true;
-                    while (keepAlive)
+                    string line = ReadLine(input);
+                    if (line == null)
+                        return;
+                    Request request = new Request();
+                    Response response = new Response();
+                    string[] parts = line.Split(' ');
+                    while ((line = ReadLine(input)) != null && line != "")
                     {
-                        string line = ReadLine(input);
-                        while (line == "")
-                            line = ReadLine(input);
-                        if (line == null)
-                            return;
-                        Request request = new Request();
-                        Response response = new Response();
-                        string[] parts = line.Split(' ');
-                        while ((line = ReadLine(input)) != null && line != "")
-                        {
-                            int colon = line.IndexOf(':');
-                            if (colon > 0)
-                                request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-                        }
-                        if (line == null)
-                            return;
-                        long length;
-                        long.TryParse(request.Headers["Content-Length"], out length);
-                        if (parts.Length != 3 || length < 0)
-                        {
-                            Send(stream, Error(HttpStatusCode.BadRequest), false);
-                            return;
-                        }
-                        if (length > MaxContentSize)
-                        {
-                            Send(stream, Error(HttpStatusCode.RequestEntityTooLarge), false);
-                            return;
-                        }
-                        if (length > 0 && "100-continue".Equals(request.Headers["Expect"], StringComparison.OrdinalIgnoreCase))
-                            Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
-                        request.Method = parts[0];
-                        string host = request.Headers["Host"] ?? client.Client.LocalEndPoint.ToString();
-                        Uri uri;
-                        if (!Uri.TryCreate(parts[1].StartsWith("/") ? "http://" + host + parts[1] : parts[1], UriKind.Absolute, out uri))
-                        {
-                            Send(stream, Error(HttpStatusCode.BadRequest), false);
-                            return;
-                        }
-                        request.Uri = uri;
-                        byte[] body = new byte[length];
-                        for (int read = 0, n; read < length; read += n)
-                            if ((n = input.Read(body, read, (int)Math.Min(length - read, 65536))) <= 0)
-                                return;
-                        request.Body = new MemoryStream(body, 0, body.Length, true, true);
-
-                        string connection = request.Headers["Connection"] ?? "";
-                        keepAlive = parts[2] == "HTTP/1.1" ? !connection.Equals("close", StringComparison.OrdinalIgnoreCase)
-                            : connection.Equals("keep-alive", StringComparison.OrdinalIgnoreCase);
-                        response = Process(new RequestContext(request, response, new HttpClientContext(stream, request)));
-                        keepAlive &= response.Connection.Type == Headers.ConnectionType.KeepAlive && _isStarted;
-                        Send(stream, response, keepAlive);
+                        int colon = line.IndexOf(':');
+                        if (colon > 0)
+                            request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
                     }
+                    if (line == null)
+                        return;
+                    long length;
+                    long.TryParse(request.Headers["Content-Length"], out length);
+                    request.Method = parts[0];
+                    string host = request.Headers["Host"] ?? client.Client.LocalEndPoint.ToString();
+                    request.Uri = new Uri(parts[1].StartsWith("/") ? "http://" + host + parts[1] : parts[1]);
+                    byte[] body = new byte[length];
+                    for (int read = 0, n; read < length; read += n)
+                        if ((n = input.Read(body, read, (int)Math.Min(length - read, 65536))) <= 0)
+                            return;
+                    request.Body = new MemoryStream(body, 0, body.Length, true, true);
+
+                    response = Process(new RequestContext(request, response, new HttpClientContext(stream, request)));
+                    Send(stream, response);
                 }
                 catch (Exception) { }
             }
@@ -148,7 +121,7 @@ namespace HttpServer
             return Regex.Replace(status.ToString(), "(?<=[a-z])(?=[A-Z])", " ");
         }
 
-        private static void Send(Stream stream, Response response, bool keepAlive)
+        private static void Send(Stream stream, Response response)
         {
             using (Stream body = response.Body)
             {
@@ -157,7 +130,7 @@ namespace HttpServer
                     .Append(String.IsNullOrEmpty(response.Reason) ? Reason(response.Status) : response.Reason).Append("\r\n");
                 head.Append("Content-Type: ").Append(response.ContentType.HeaderValue).Append("\r\n");
                 head.Append("Content-Length: ").Append(body.Length).Append("\r\n");
-                head.Append("Connection: ").Append(keepAlive ? "keep-alive" : "close").Append("\r\n");
+                head.Append("Connection: close\r\n");
                 head.Append(response.Headers).Append("\r\n");
                 Write(stream, head.ToString());
                 body.Position = 0;
