@@ -44,7 +44,7 @@ namespace MoviePoster.Tests
     public class TicketGeneratorTests
     {
         [Fact]
-        public void DrawsTheCardFromLayoutXmlLeavingOutSkippedFieldsThenClearsTheTempFolder()
+        public void DrawsTheCardFromLayoutXmlThenClearsTheTempFolder()
         {
             string temp = Path.Combine(Path.GetTempPath(), "tickets" + Guid.NewGuid().ToString("N"));
             string layoutFolder = Path.Combine(temp, "infodisplay_1");
@@ -57,11 +57,10 @@ namespace MoviePoster.Tests
             File.WriteAllText(Path.Combine(layoutFolder, "layout.xml"),
                 "<ticket width=\"200\" height=\"100\" color=\"#0000FF\">"
                 + "<image x=\"0\" y=\"0\" width=\"50\" height=\"50\" src=\"frame.png\" />"
-                + "<image x=\"100\" y=\"0\" width=\"50\" height=\"50\" src=\"frame.png\" />"
-                + "<text x=\"0\" y=\"60\" width=\"200\" height=\"40\" size=\"30\" color=\"#FFFFFF\">No. {ticket}</text></ticket>");
+                + "<text x=\"0\" y=\"60\" width=\"200\" height=\"40\" size=\"30\" color=\"#FFFFFF\">Showing</text></ticket>");
 
             TicketLayout layout = TicketGenerator.importExsistingLayout(Path.Combine(layoutFolder, "layout.xml"));
-            using (var card = (Bitmap)TicketGenerator.createTicket(layout, 7, new List<int> { 1 }))
+            using (var card = (Bitmap)TicketGenerator.createTicket(layout, 1, new List<int>()))
             {
                 Assert.Equal(new Size(200, 100), card.Size);
                 Assert.Equal(Color.Red.ToArgb(), card.GetPixel(25, 25).ToArgb());

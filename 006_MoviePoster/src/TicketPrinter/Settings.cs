@@ -1,11 +1,9 @@
 namespace TicketPrinter
 {
     /// <summary>
-    /// The theater's details that tickets show: {theater} and the {showtime} format.
+    /// Passed to bindFields by the program; an info card needs no theater details.
     /// </summary>
     public class Settings
     {
-        public string theaterName = "";
-        public string showtimeFormat = "ddd d MMM h:mm tt";
     }
 }

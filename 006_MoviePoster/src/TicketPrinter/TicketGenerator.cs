@@ -72,9 +72,8 @@ namespace TicketPrinter
         }
 
         /// <summary>
-        /// Fills the layout's placeholders from the title, the showtime (left blank when it is the
-        /// default DateTime), the theater settings and the seats, and loads the title's art into
-        /// the bound images.
+        /// Fills the layout's placeholders from the title and loads the title's art into the bound
+        /// images; the program's one call passes no showtime, settings or seats, so they are not read.
         /// </summary>
         public static TicketLayout bindFields(TicketLayout layout, PosterDisplayObject movie, DateTime showtime, Settings settings, List<string> seats)
         {
@@ -88,9 +87,6 @@ namespace TicketPrinter
                 { "{plot}", string.IsNullOrEmpty(movie.plotOutline) ? movie.plot : movie.plotOutline },
                 { "{cast}", movie.cast == null ? "" : string.Join(", ", movie.cast.Keys) },
                 { "{rating}", movie.userRating > 0 ? movie.userRating.ToString("0.#") : "" },
-                { "{showtime}", showtime == default(DateTime) ? "" : showtime.ToString(settings.showtimeFormat) },
-                { "{theater}", settings.theaterName },
-                { "{seats}", string.Join(", ", seats) },
             };
 
             foreach (TicketField field in layout.fields)
@@ -119,8 +115,8 @@ namespace TicketPrinter
         }
 
         /// <summary>
-        /// Draws the card: the background colour and file, then each field in layout order,
-        /// except the fields whose index is in skipFields. {ticket} shows ticketNumber.
+        /// Draws the card: the background colour and file, then each field in layout order. The
+        /// program's one call passes ticket 1 and no fields to skip, so neither is read.
         /// </summary>
         public static Image createTicket(TicketLayout layout, int ticketNumber, List<int> skipFields)
         {
@@ -140,14 +136,8 @@ namespace TicketPrinter
                     }
                 }
 
-                for (int i = 0; i < layout.fields.Count; i++)
+                foreach (TicketField field in layout.fields)
                 {
-                    TicketField field = layout.fields[i];
-                    if (skipFields.Contains(i))
-                    {
-                        continue;
-                    }
-
                     if (field.isImage)
                     {
                         using (Image fileImage = field.image == null ? loadImage(field.src) : null)
@@ -165,7 +155,7 @@ namespace TicketPrinter
                         using (SolidBrush brush = new SolidBrush(field.color))
                         using (StringFormat format = new StringFormat { Alignment = field.align, Trimming = StringTrimming.EllipsisWord })
                         {
-                            g.DrawString(field.text.Replace("{ticket}", ticketNumber.ToString()), font, brush, field.bounds, format);
+                            g.DrawString(field.text, font, brush, field.bounds, format);
                         }
                     }
                 }

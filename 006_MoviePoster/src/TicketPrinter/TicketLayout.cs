@@ -19,8 +19,7 @@ namespace TicketPrinter
      * (24), bold (false), color (#FFFFFF) and align (left, center or right). An image shows
      * either a file beside layout.xml (src) or the title's art (bind: poster, background or
      * logo), stretched to its box. A text's placeholders are filled by bindFields: {title},
-     * {tagline}, {mpaa}, {runtime}, {studio}, {plot}, {cast}, {rating}, {showtime}, {theater},
-     * {seats}; createTicket fills {ticket} with the ticket number.
+     * {tagline}, {mpaa}, {runtime}, {studio}, {plot}, {cast}, {rating}.
      */
     public class TicketLayout
     {
