@@ -10,7 +10,6 @@ namespace MoviePoster
     public interface IMoviePosterView
     {
         bool isUpdateComplete();
-        void updatePlayerStatus();
         void showTheaterInfo();
         void showTrailerForCurrent();
         void showTrailer(string TrailerUrl);
@@ -19,17 +18,12 @@ namespace MoviePoster
         void updateLoadingStatus(bool isLoading);
         void updateDownloadStatus(bool isLoading);
         void updateRegistrationStatus(string registrationText);
-        void updateStatusMessage(string statusText);
         void updateTimeDelegate(double progress, string startTime, string endTime, bool visible);
         void InvokeDisplayUpdate(PosterDisplayObject display, string threadName);
         void setVolume(int vol);
         void setMute(bool muted);
         void minimize();
-        string current();
         void showUpdateMessage(Registration.UpdateInfo info);
-        void showRegistrationWindow();
-        void showSettingsWindow();
-        void showMessageBox(string message);
         void addShowtime(ShowTimeObject showtime);
         void clearShowTimes();
         void displayShowTimes(List<ShowTimeObject> showtimelist);

@@ -8,7 +8,6 @@ namespace MoviePoster
     public interface IMoviePosterWebView
     {
         List<string> getCurrentCommandList();
-        string getURL();
         void setLayout(displayLayout layout);
         void setAutoStartCast(bool autostart);
         void setCastTarget(string castTarget);
