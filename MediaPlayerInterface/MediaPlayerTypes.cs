@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace MediaPlayerInterface
 {
-    public enum playbackStatus { stopped, playing, paused, closed, start, stop };
+    public enum playbackStatus { stopped, playing, paused, start, stop };
 
     /// <summary>
     /// Where the player is in the current file. startTime and finishTime are clock times;

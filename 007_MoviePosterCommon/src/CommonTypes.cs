@@ -27,8 +27,4 @@ namespace MoviePosterCommon
         public static string fanartTVkey = "YOUR_FANARTTV_API_KEY";
         public static string rottenTomatoeskey = "YOUR_ROTTENTOMATOES_API_KEY";
     }
-
-    public enum posterContentType { movie, tvshow, episode, wtw, music, video, playon, trailer, channel };
-
-    public enum movieTechnology { noTechnology };
 }

@@ -106,15 +106,6 @@ namespace MoviePoster.Properties
         public bool dimForNowPlaying { get { return ((bool)(this["dimForNowPlaying"])); } set { this["dimForNowPlaying"] = value; } }
 
         [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
-        public bool diplayCurrentTech { get { return ((bool)(this["diplayCurrentTech"])); } set { this["diplayCurrentTech"] = value; } }
-
-        [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
-        public bool diplayUserRatings { get { return ((bool)(this["diplayUserRatings"])); } set { this["diplayUserRatings"] = value; } }
-
-        [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
-        public bool disableAutoDownloadPosters { get { return ((bool)(this["disableAutoDownloadPosters"])); } set { this["disableAutoDownloadPosters"] = value; } }
-
-        [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
         public bool enableLog { get { return ((bool)(this["enableLog"])); } set { this["enableLog"] = value; } }
 
         [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
@@ -182,9 +173,6 @@ namespace MoviePoster.Properties
 
         [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("True")]
         public bool tmdbUpcoming { get { return ((bool)(this["tmdbUpcoming"])); } set { this["tmdbUpcoming"] = value; } }
-
-        [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
-        public bool updateNowShowing { get { return ((bool)(this["updateNowShowing"])); } set { this["updateNowShowing"] = value; } }
 
         [UserScopedSetting, DebuggerNonUserCode, DefaultSettingValue("False")]
         public bool useCustomList { get { return ((bool)(this["useCustomList"])); } set { this["useCustomList"] = value; } }
