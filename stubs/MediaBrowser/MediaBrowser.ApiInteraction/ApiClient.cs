@@ -25,7 +25,6 @@ namespace MediaBrowser.ApiInteraction
     {
         static readonly HttpClient http = new HttpClient();
 
-        readonly ILogger logger;
         readonly string serverAddress;
         readonly string authorization;
         string accessToken;
@@ -37,7 +36,6 @@ namespace MediaBrowser.ApiInteraction
         /// <param name="username">Not sent: this client signs in with an access token (SetAuthenticationInfo).</param>
         public ApiClient(ILogger logger, string serverAddress, string clientName, Device device, string username, CryptographyProvider cryptographyProvider)
         {
-            this.logger = logger;
             this.serverAddress = serverAddress.TrimEnd('/');
             authorization = "MediaBrowser Client=\"" + clientName + "\", Device=\"" + device.DeviceName + "\", DeviceId=\"" + device.DeviceId + "\"";
         }
@@ -118,16 +116,14 @@ namespace MediaBrowser.ApiInteraction
                 request.Headers.Add("X-MediaBrowser-Token", accessToken);
                 request.Headers.Add("X-Emby-Token", accessToken);
             }
-            logger.Debug("GET " + request.RequestUri);
             using (HttpResponseMessage response = await http.SendAsync(request, cancellationToken).ConfigureAwait(false))
             {
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    RemoteLoggedOut?.Invoke(this, new GenericEventArgs<RemoteLogoutReason>(RemoteLogoutReason.Unauthorized));
+                    RemoteLoggedOut?.Invoke(this, new GenericEventArgs<RemoteLogoutReason>());
                 }
                 if (!response.IsSuccessStatusCode)
                 {
-                    logger.Error("GET " + request.RequestUri + ": HTTP " + (int)response.StatusCode);
                     throw new HttpRequestException("GET " + path + ": HTTP " + (int)response.StatusCode + " " + response.ReasonPhrase);
                 }
                 string json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);

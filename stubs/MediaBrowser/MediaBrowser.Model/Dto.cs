@@ -32,8 +32,8 @@ namespace MediaBrowser.Model.Dto
 
 namespace MediaBrowser.Model.Entities
 {
-    /// <summary>The server's stream kinds.</summary>
-    public enum MediaStreamType { Audio, Video, Subtitle, EmbeddedImage }
+    /// <summary>The server's stream kinds that the plug-in reads.</summary>
+    public enum MediaStreamType { Audio, Video }
 
     public class MediaStream
     {

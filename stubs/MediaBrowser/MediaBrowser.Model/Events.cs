@@ -4,30 +4,21 @@ using System;
 
 namespace MediaBrowser.Model.Logging
 {
+    /// <summary>The client writes no log, so the logger has no members.</summary>
     public interface ILogger
     {
-        void Debug(string message);
-        void Error(string message);
     }
 
-    /// <summary>A logger that drops every line.</summary>
     public class NullLogger : ILogger
     {
-        public void Debug(string message) { }
-        public void Error(string message) { }
     }
 }
 
 namespace MediaBrowser.Model.Events
 {
+    /// <summary>The handler does not read the argument, so it is not kept.</summary>
     public class GenericEventArgs<T> : EventArgs
     {
-        public T Argument { get; set; }
-
-        public GenericEventArgs(T argument)
-        {
-            Argument = argument;
-        }
     }
 }
 
