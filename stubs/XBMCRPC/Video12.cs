@@ -32,16 +32,9 @@ namespace XBMCRPC.Video12.Details
         public Streams streamdetails { get; set; }
     }
 
-    public class Episode12
+    /// <summary>The episode details are the same in both schemas.</summary>
+    public class Episode12 : XBMCRPC.Video.Details.Episode
     {
-        public int tvshowid { get; set; }
-        public string file { get; set; }
-        public string title { get; set; }
-        public string showtitle { get; set; }
-        public string runtime { get; set; }
-        public string thumbnail { get; set; }
-        public string fanart { get; set; }
-        public Streams streamdetails { get; set; }
     }
 
     public class TVShow12
