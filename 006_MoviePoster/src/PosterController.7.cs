@@ -228,7 +228,7 @@ namespace MoviePoster
                     {
                         TmdbTvExternal external = TmdbClient.GetTVExternal(System.Convert.ToInt32(tvresult.id));
 
-                        string tvdbid = external.tvdb_id;
+                        int tvdbid = external.tvdb_id;
                         string imdbid = external.imdb_id;
 
                         if(imdbid == series.ImdbId)

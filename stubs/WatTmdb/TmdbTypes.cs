@@ -89,7 +89,7 @@ namespace WatTmdb.V3
     public class TmdbTvExternal
     {
         public string imdb_id { get; set; }
-        public string tvdb_id { get; set; }
+        public int tvdb_id { get; set; }
     }
 
     public class TmdbGenre { public List<MovieGenre> genres { get; set; } }

@@ -6196,7 +6196,7 @@ namespace PosterUtilities
 
                     TmdbTvExternal external = tmdb.GetTVExternal(Convert.ToInt32(imdbidTmp), lang);
 
-                    string tvdbid = external.tvdb_id;
+                    string tvdbid = external.tvdb_id.ToString();
 
 
                     TVData movieData = fanartClient.getTVData(tvdbid, fanartTV.Type.all, Sort.mostPopular);
