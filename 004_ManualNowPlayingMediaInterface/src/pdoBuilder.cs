@@ -1,4 +1,5 @@
 using System;
+using MediaPlayerInterface;
 using MoviePosterCommon;
 
 namespace ManualNowPlayingMediaInterface

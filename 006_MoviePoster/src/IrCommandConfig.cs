@@ -8,8 +8,10 @@ namespace MoviePoster
     using System.Windows;
     using System.Windows.Controls;
     using System.Threading;
+    using MediaPlayerInterface;
     using System.Windows.Threading;
     using System.Threading.Tasks;
+    using UsbHid;
     using System.Timers;
 
     public partial class IrCommandConfig : UserControl

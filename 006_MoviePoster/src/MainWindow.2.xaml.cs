@@ -18,6 +18,7 @@ using System.Windows.Threading;
 using System.Net.Sockets;
 using System.IO;
 using ShowtimeBox;
+using Awesomium.Windows.Controls;
 using Registration;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Dialogs;

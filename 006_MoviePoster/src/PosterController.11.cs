@@ -8,6 +8,10 @@ namespace MoviePoster
     using MediaPlayerInterface.MediaPlayerInterface;
     using MoviePosterCommon;
     using PosterUtilities;
+    using WatTmdb;
+    using RadarrSharp;
+    using SonarrSharp;
+    using SonarrSharp.Models;
 
     /// <summary>
     ///     Poster Controller Class

@@ -6,6 +6,7 @@ using System.Threading;
 using MoviePosterCommon;
 using MoviePoster.Properties;
 using System.Diagnostics;
+using HttpServer;
 using System.Net;
 
 namespace MoviePoster

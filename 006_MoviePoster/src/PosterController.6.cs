@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using System.IO;
+using ShowtimeBox;
+using Microsoft.DirectX.DirectSound;
+using TransitionEffects;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -15,6 +18,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using MoviePoster;
 using MoviePoster.Properties;
+using Xceed.Wpf.Toolkit;
 
 namespace MoviePoster
 {

@@ -1,3 +1,4 @@
+using Awesomium.Windows.Controls;
 using fanartTV;
 using MoviePosterCommon;
 using PosterUtilities;

@@ -18,6 +18,7 @@ using System.Collections;
 using System.Reflection;
 using TransitionEffects;
 using System.Globalization;
+using Registration;
 using System.IO.Compression;
 using PosterUtilities;
 

@@ -15,7 +15,11 @@ using WatTmdb.V3;
 using HttpServer;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
+using Xceed.Wpf.Toolkit;
+using xbox360MediaInterface;
+using Newtonsoft.Json;
 using MoviePosterCommon;
+using Newtonsoft.Json.Linq;
 
 using HttpServer.Headers;
 
