@@ -148,7 +148,9 @@ namespace MoviePoster
             if (status == null)
                 return;
             pluginstatus[status.pluginID ?? sender.GetType().Name] = status;
-            xbmcConnectionStatusChanged?.Invoke(this, status);
+            EventHandler handler = xbmcConnectionStatusChanged;
+            if (handler != null)
+                handler(this, status);
         }
 
         private void pluginclass_PlaybackStarted(object sender, EventArgs e)
@@ -164,17 +166,23 @@ namespace MoviePoster
 
         private void OnGettingNewPosters(EventArgs e)
         {
-            gettingNewPosters?.Invoke(this, e);
+            EventHandler handler = gettingNewPosters;
+            if (handler != null)
+                handler(this, e);
         }
 
         private void OnNewPostersReady(EventArgs e)
         {
-            newPostersReady?.Invoke(this, e);
+            EventHandler handler = newPostersReady;
+            if (handler != null)
+                handler(this, e);
         }
 
         private void OnShowTheaterInfo(EventArgs e)
         {
-            showTheaterInfo?.Invoke(this, e);
+            EventHandler handler = showTheaterInfo;
+            if (handler != null)
+                handler(this, e);
         }
 
         public void restartApp()
