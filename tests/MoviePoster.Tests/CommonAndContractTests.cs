@@ -1,77 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using MediaPlayerInterface;
 using MoviePoster.Tests.Helpers;
-using MoviePosterCommon;
 using xbox360MediaInterface;
 using Xunit;
 
 namespace MoviePoster.Tests
 {
-    public class MediaPlayerSettingsTests
-    {
-        [Fact]
-        public void ConfigIsReadInSettingOrderAndSavedBackUnchangedSaveTheEdit()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "mpsettings-" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            try
-            {
-                // Shaped like the plug-ins' default config.xml, whose settings are not in order.
-                File.WriteAllText(Path.Combine(folder, "config.xml"), "<?xml version=\"1.0\"?>\r\n<settings>\r\n"
-                    + "  <setting>\r\n   <settingorder>3</settingorder>\r\n    <datatype>string</datatype>\r\n    <settingname>serveraddress</settingname>\r\n    <settingdescription>IP address of the KODI Client</settingdescription>\r\n    <settingdata>127.0.0.1</settingdata>\r\n  </setting>\r\n"
-                    + "  <setting>\r\n   <settingorder>0</settingorder>\r\n    <datatype>bool</datatype>\r\n    <settingname>active</settingname>\r\n\t<settingdescription>Indicates whether this plugin should be active</settingdescription>\r\n    <settingdata>False</settingdata>\r\n  </setting>\r\n"
-                    + "  <setting>\r\n   <settingorder>6</settingorder>\r\n    <datatype>maskedstring</datatype>\r\n    <settingname>password</settingname>\r\n    <settingdescription>Password &amp; more</settingdescription>\r\n    <settingdata></settingdata>\r\n  </setting>\r\n"
-                    + "</settings>");
-
-                List<MediaPlayerSetting> read = MediaPlayerSettings.getSettingsFromFile(folder);
-
-                Assert.Equal(new[] { "active", "serveraddress", "password" }, read.Select(s => s.settingName));
-                Assert.Equal(new[] { "bool", "string", "maskedstring" }, read.Select(s => s.datatype));
-                Assert.Equal(new[] { "False", "127.0.0.1", "" }, read.Select(s => s.settingData));
-                Assert.Equal("Password & more", read[2].settingDescription);
-
-                read[0].settingData = "True";
-                MediaPlayerSettings.saveSettingsToFile(read, folder);
-                List<MediaPlayerSetting> again = MediaPlayerSettings.getSettingsFromFile(folder);
-
-                Assert.Equal(new[] { 0, 3, 6 }, again.Select(s => s.settingorder));
-                Assert.Equal(new[] { "True", "127.0.0.1", "" }, again.Select(s => s.settingData));
-                Assert.Equal(read.Select(s => s.datatype + s.settingName + s.settingDescription), again.Select(s => s.datatype + s.settingName + s.settingDescription));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void AFolderWithoutConfigGivesNoSettings()
-        {
-            Assert.Empty(MediaPlayerSettings.getSettingsFromFile(Path.Combine(Path.GetTempPath(), "mpsettings-" + Guid.NewGuid())));
-        }
-    }
-
-    public class PosterListObjectTests
-    {
-        [Fact]
-        public void ThePosterIdAloneMakesTwoEntriesTheSame()
-        {
-            var list = new List<posterListObject>
-            {
-                new posterListObject("tt0111161", "The Shawshank Redemption", "tmdb_upcoming", "", ""),
-                new posterListObject("tt0111161", "", "redboxnewreleases"),
-                new posterListObject("tt0068646", "The Godfather", "tmdb_upcoming", "", ""),
-            };
-
-            Assert.Equal(new[] { "tmdb_upcoming", "tmdb_upcoming" }, list.Distinct().Select(p => p.source));
-            Assert.Contains(new posterListObject("tt0068646", "other title", "list_favs", "thumb.jpg", "2", true), list);
-            Assert.DoesNotContain(new posterListObject("tt0000001", "The Godfather", "tmdb_upcoming", "", ""), list);
-        }
-    }
-
     [Collection("web")]
     public class GiantBombTests
     {

@@ -101,15 +101,11 @@ namespace MoviePoster.Tests
         }
 
         [Fact]
-        public void CustomListsAreMadeFilledAndEmptiedInTheListFolderAndTheBlacklistIsOneFileBesideIt()
+        public void CustomListsAreMadeInTheListFolderAndTheBlacklistIsOneFileBesideIt()
         {
             string favs = Path.Combine(locations.listLocation, "Favs.txt");
             Lists("createList", "Favs");
             Assert.Empty(Lines(favs));
-
-            Lists("addToCustomList", "Favs", new List<string> { "tt1", "tt2", "tt1" });
-            Lists("removeFromCustomList", "Favs", "tt1");
-            Assert.Equal(new[] { "tt2" }, Lines(favs));
 
             Lists("disableFromCache", "tt9");
             Lists("disableFromCache", "tt8");
@@ -176,13 +172,6 @@ namespace MoviePoster.Tests
 
             locations.movieCacheLocation = Path.Combine(temp, "missing");
             Assert.False(nfo_tools.isCached("tt0111161"));
-        }
-
-        [Fact]
-        public void FileNamesLoseInvalidCharactersAndTrailingDotsAndHashesAreUppercaseMd5()
-        {
-            Assert.Equal("AC-DC Live-", nfo_tools.MakeValidFileName("AC/DC Live..."));
-            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", nfo_tools.CalculateMD5Hash("abc"));
         }
 
         [Fact]

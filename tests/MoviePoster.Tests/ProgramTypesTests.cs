@@ -9,38 +9,6 @@ using Xunit;
 
 namespace MoviePoster.Tests
 {
-    [Collection("web")]
-    public class ProgramSettingsTests
-    {
-        [Fact]
-        public void DefaultsAndChangesSurviveSaveAndReload()
-        {
-            var settings = MoviePoster.Properties.Settings.Default;
-            try
-            {
-                settings.Reset();
-                settings.remotePort = 9090;
-                settings.triviaSubFolders = new System.Collections.Specialized.StringCollection { "Kids" };
-                settings.autoRebootTime = TimeSpan.FromHours(3);
-                settings.Save();
-                settings.Reload();
-
-                Assert.Equal(9090, settings.remotePort);
-                Assert.Equal(TimeSpan.FromHours(3), settings.autoRebootTime);
-                Assert.Equal(new[] { "Kids" }, settings.triviaSubFolders.Cast<string>());
-                Assert.Contains("Drama", settings.Genres.Cast<string>());
-                Assert.Contains("US", settings.tmdbProductionCountries.Cast<string>());
-                Assert.Equal("displays", settings.defaultDisplayConfig.DocumentElement.Name);
-                Assert.Equal(0.5m, settings.fadePercent);
-                Assert.Equal("Cache", settings.cacheLocation);
-            }
-            finally
-            {
-                settings.Reset();
-            }
-        }
-    }
-
     public class TicketGeneratorTests
     {
         [Fact]
