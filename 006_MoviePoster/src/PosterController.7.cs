@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Log;
 
 using MoviePosterCommon;
 using WatTmdb.V3;
@@ -228,7 +229,7 @@ namespace MoviePoster
                     {
                         TmdbTvExternal external = TmdbClient.GetTVExternal(System.Convert.ToInt32(tvresult.id));
 
-                        string tvdbid = external.tvdb_id;
+                        int tvdbid = external.tvdb_id;
                         string imdbid = external.imdb_id;
 
                         if(imdbid == series.ImdbId)

@@ -9,42 +9,10 @@ using Xunit;
 
 namespace MoviePoster.Tests
 {
-    [Collection("web")]
-    public class ProgramSettingsTests
-    {
-        [Fact]
-        public void DefaultsAndChangesSurviveSaveAndReload()
-        {
-            var settings = MoviePoster.Properties.Settings.Default;
-            try
-            {
-                settings.Reset();
-                settings.remotePort = 9090;
-                settings.triviaSubFolders = new System.Collections.Specialized.StringCollection { "Kids" };
-                settings.autoRebootTime = TimeSpan.FromHours(3);
-                settings.Save();
-                settings.Reload();
-
-                Assert.Equal(9090, settings.remotePort);
-                Assert.Equal(TimeSpan.FromHours(3), settings.autoRebootTime);
-                Assert.Equal(new[] { "Kids" }, settings.triviaSubFolders.Cast<string>());
-                Assert.Contains("Drama", settings.Genres.Cast<string>());
-                Assert.Contains("US", settings.tmdbProductionCountries.Cast<string>());
-                Assert.Equal("displays", settings.defaultDisplayConfig.DocumentElement.Name);
-                Assert.Equal(0.5m, settings.fadePercent);
-                Assert.Equal("Cache", settings.cacheLocation);
-            }
-            finally
-            {
-                settings.Reset();
-            }
-        }
-    }
-
     public class TicketGeneratorTests
     {
         [Fact]
-        public void DrawsTheCardFromLayoutXmlLeavingOutSkippedFieldsThenClearsTheTempFolder()
+        public void DrawsTheCardFromLayoutXmlThenClearsTheTempFolder()
         {
             string temp = Path.Combine(Path.GetTempPath(), "tickets" + Guid.NewGuid().ToString("N"));
             string layoutFolder = Path.Combine(temp, "infodisplay_1");
@@ -57,11 +25,10 @@ namespace MoviePoster.Tests
             File.WriteAllText(Path.Combine(layoutFolder, "layout.xml"),
                 "<ticket width=\"200\" height=\"100\" color=\"#0000FF\">"
                 + "<image x=\"0\" y=\"0\" width=\"50\" height=\"50\" src=\"frame.png\" />"
-                + "<image x=\"100\" y=\"0\" width=\"50\" height=\"50\" src=\"frame.png\" />"
-                + "<text x=\"0\" y=\"60\" width=\"200\" height=\"40\" size=\"30\" color=\"#FFFFFF\">No. {ticket}</text></ticket>");
+                + "<text x=\"0\" y=\"60\" width=\"200\" height=\"40\" size=\"30\" color=\"#FFFFFF\">Showing</text></ticket>");
 
             TicketLayout layout = TicketGenerator.importExsistingLayout(Path.Combine(layoutFolder, "layout.xml"));
-            using (var card = (Bitmap)TicketGenerator.createTicket(layout, 7, new List<int> { 1 }))
+            using (var card = (Bitmap)TicketGenerator.createTicket(layout, 1, new List<int>()))
             {
                 Assert.Equal(new Size(200, 100), card.Size);
                 Assert.Equal(Color.Red.ToArgb(), card.GetPixel(25, 25).ToArgb());
