@@ -310,9 +310,9 @@ namespace fanartTV
             MovieData ret = new MovieData();
             try
             {
-                // The trailing "/" follows the key, so it becomes part of the api_key value and
-                // not of the path.
-                string url = "https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + apiKey + "/";
+                // The key goes in the query string and the title id in the path, as in the TV
+                // method.
+                string url = "https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + apiKey;
 
 
                 WebClient requestObj = new WebClient();

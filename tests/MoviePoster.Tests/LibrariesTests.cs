@@ -72,7 +72,7 @@ namespace MoviePoster.Tests
                 Assert.Equal("4", data.MoviePoster.Single().id);
                 Assert.Equal("6", data.MovieBackground.Single().id);
                 Assert.Equal("https://assets.fanart.tv/preview/4.png", data.MoviePoster[0].previewUrl);
-                Assert.Contains(server.Requests, r => r.StartsWith("/v3/movies/tt0111161?api_key=KEY"));
+                Assert.Contains("/v3/movies/tt0111161?api_key=KEY", server.Requests);
             }
         }
 
