@@ -419,13 +419,16 @@ namespace ManualNowPlayingMediaInterface
         }
 
         /// <summary>
-        /// Sets the countdown and a flag, but does not start secsTimer or store the id, so
-        /// secsRemaining stays put until "start" runs through executeCommand.
+        /// Sets the countdown, id and duration and a flag, and starts secsTimer so secsRemaining
+        /// counts down.
         /// </summary>
         public void startManualNowPlaying(string imdbid, int mediaLengthSecs)
         {
+            this.imdbid = imdbid;
+            durationSecs = mediaLengthSecs;
             secsRemaining = mediaLengthSecs;
             isPlaying = true;
+            secsTimer.Start();
         }
 
         public playbackStatus getPlaybackStatus()
@@ -521,9 +524,12 @@ namespace ManualNowPlayingMediaInterface
                     }
 
                     medialength = playerPosition;
-                    mediaInformation = new playbackEventArgs();
-                    mediaInformation.status = playbackStatus.playing;
-                    OnPlaybackStarted(mediaInformation);
+                    if (playerPosition != 0)
+                    {
+                        mediaInformation = new playbackEventArgs();
+                        mediaInformation.status = playbackStatus.playing;
+                        OnPlaybackStarted(mediaInformation);
+                    }
 
                 }
                 // Treats 99.7% as finished. For 6000 s that is reached with 18 s or fewer still

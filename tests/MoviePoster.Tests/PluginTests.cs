@@ -81,6 +81,9 @@ namespace MoviePoster.Tests
                 Assert.Equal("", plugin.executeCommand("STOP", new string[0]));
                 Assert.Equal(playbackStatus.stopped, plugin.getPlaybackStatus());
                 Plugins.WaitFor(() => { lock (events) return events.Contains("stopped"); });
+                // progress asked for after the stop reports the stop, and no new start
+                plugin.getPlayerProgress().Wait();
+                lock (events) Assert.Equal("stopped", events.Last());
             }
             finally
             {
