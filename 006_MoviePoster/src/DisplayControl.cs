@@ -204,9 +204,13 @@ namespace MoviePoster
                         _serialPort.StopBits = StopBits.One;
                         break;
                     case "None":
-                        // SerialPort does not accept StopBits.None, so choosing "None" throws
-                        // here, outside the try block below.
-                        _serialPort.StopBits = StopBits.None;
+                        // SerialPort does not accept StopBits.None, so choosing "None" leaves
+                        // the SerialPort default value in place.
+                        try
+                        {
+                            _serialPort.StopBits = StopBits.None;
+                        }
+                        catch (ArgumentOutOfRangeException) { }
                         break;
                     case "1.5":
                         _serialPort.StopBits = StopBits.OnePointFive;
