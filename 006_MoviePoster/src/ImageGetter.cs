@@ -184,11 +184,15 @@ namespace MoviePoster
                 Console.Write("Created request");
                 // Timeout is in milliseconds, so 100000 is 100 seconds for the download.
                 request.Timeout = 100000;
-                System.Net.WebResponse response = request.GetResponse();
-                Console.Write("got response");
-                System.Drawing.Image img = System.Drawing.Image.FromStream(response.GetResponseStream());
-                Console.Write("Created poster from stream");
-                image = GetBitmapFromImage(img);
+                using (System.Net.WebResponse response = request.GetResponse())
+                {
+                    Console.Write("got response");
+                    using (System.Drawing.Image img = System.Drawing.Image.FromStream(response.GetResponseStream()))
+                    {
+                        Console.Write("Created poster from stream");
+                        image = GetBitmapFromImage(img);
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -239,9 +243,11 @@ namespace MoviePoster
                 string baseUrl = config.images.base_url;
                 string posterSize = "w185";
                 System.Net.WebRequest request = System.Net.WebRequest.Create(baseUrl + posterSize + poster_path.TrimStart("poster_".ToCharArray()).TrimStart("fanart_".ToCharArray()));
-                System.Net.WebResponse response = request.GetResponse();
-                System.Drawing.Image img = System.Drawing.Image.FromStream(response.GetResponseStream());
-                image = GetBitmapFromImage(img);
+                using (System.Net.WebResponse response = request.GetResponse())
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(response.GetResponseStream()))
+                {
+                    image = GetBitmapFromImage(img);
+                }
             }
             catch (Exception ex)
             {
@@ -1395,11 +1401,14 @@ namespace MoviePoster
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-                Stream stream = webResponse.GetResponseStream();
-                image.BeginInit();
-                image.StreamSource = stream;
-                image.EndInit();
+                using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
+                using (Stream stream = webResponse.GetResponseStream())
+                {
+                    image.BeginInit();
+                    image.CacheOption = BitmapCacheOption.OnLoad;
+                    image.StreamSource = stream;
+                    image.EndInit();
+                }
                 if (image.CanFreeze)
                 {
                     image.Freeze();
