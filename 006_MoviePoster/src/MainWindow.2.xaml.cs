@@ -1074,10 +1074,17 @@ namespace MoviePoster
 
             if (show)
             {
-                // Polls every 100 ms until the web control has loaded, and only then shows it.
-                while (MotionPosterWSC.IsLoaded== false)
+                // Waits for the web control's Loaded event when it has not loaded yet, and only then shows it.
+                if (MotionPosterWSC.IsLoaded== false)
                 {
-                    Thread.Sleep(100);
+                    RoutedEventHandler onLoaded = null;
+                    onLoaded = (s, a) =>
+                    {
+                        MotionPosterWSC.Loaded -= onLoaded;
+                        ShowMotionPosterWB(true);
+                    };
+                    MotionPosterWSC.Loaded += onLoaded;
+                    return;
                 }
                 MotionPosterWSC.Visibility = System.Windows.Visibility.Visible;
                 showmouseThread(false);
@@ -2644,6 +2651,7 @@ namespace MoviePoster
                         {
                             CommonOpenFileDialog saveFileDialog = new CommonOpenFileDialog();
 
+                            saveFileDialog.IsFolderPicker = true;
                             saveFileDialog.EnsureReadOnly = true;
                             saveFileDialog.AllowNonFileSystemItems = false;
                             saveFileDialog.Multiselect = false;
@@ -2674,9 +2682,9 @@ namespace MoviePoster
                                     {
                                         System.Windows.MessageBox.Show("Error: Could not create a ShellObject from the selected item");
                                     }
-                                    // Cancelling or picking an item that isn't a folder leaves the
-                                    // path empty, and downloadFile is still called with it.
-                                    downloadlocationpath = (destination != null) ? destination.ParsingName : String.Empty;
+                                    // Cancelling leaves the path empty, and downloadFile is still
+                                    // called with it.
+                                    downloadlocationpath = (destination != null) ? System.IO.Path.Combine(destination.ParsingName, filename) : String.Empty;
 
                                 }
                             }

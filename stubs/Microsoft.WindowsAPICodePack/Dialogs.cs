@@ -26,6 +26,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     {
         private string fileName;
 
+        public bool IsFolderPicker { get; set; }
         public bool EnsureReadOnly { get; set; }
         // Windows Forms lists file-system items only.
         public bool AllowNonFileSystemItems { get; set; }
@@ -37,6 +38,20 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
+            if (IsFolderPicker)
+            {
+                using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+                {
+                    dialog.Description = Title;
+                    dialog.SelectedPath = InitialDirectory;
+                    if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    {
+                        return CommonFileDialogResult.Cancel;
+                    }
+                    fileName = dialog.SelectedPath;
+                    return CommonFileDialogResult.Ok;
+                }
+            }
             using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog())
             {
                 dialog.ReadOnlyChecked = EnsureReadOnly;
