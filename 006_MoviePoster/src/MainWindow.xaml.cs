@@ -539,7 +539,7 @@ namespace MoviePoster
 
         private void DisplayGroupCombo_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             
-            if (this.isInitialized) {
+            if (this.isInitialized && DisplayGroupCombo.SelectedItem != null) {
                 this.configuration.displaygroupid = ((displayGroupConfig)((ComboBoxItem)DisplayGroupCombo.SelectedItem).Tag).displaygroupid.ToString();
                 configurationChangedEvent(this, new EventArgs());
             }
@@ -560,6 +560,9 @@ namespace MoviePoster
                         item.Content = displaygroup.friendlyname;
                         item.Tag = displaygroup;
                         DisplayGroupCombo.Items.Add(item);
+                        if (displaygroup.displaygroupid.ToString() == this.configuration.displaygroupid) {
+                            DisplayGroupCombo.SelectedItem = item;
+                        }
                     }
                     catch (Exception ex) {
                         Console.WriteLine("Error refreshing displaygroup: " + ex.Message);
