@@ -145,7 +145,7 @@ namespace MoviePoster
                         currentlyPlaying.poster.Freeze();
 
                         currentlyPlaying.fanartImage = ImageGetter.GetBitmapFromImage(playerArtwork.fanartImage);
-                        currentlyPlaying.poster.Freeze();
+                        currentlyPlaying.fanartImage.Freeze();
 
                         // The filename is recorded before the display is built, so a failure below
                         // still stops the same item from being retried on every poll.
