@@ -48,10 +48,10 @@ namespace MoviePoster
                             // trigger another refresh for the same file.
                             currentlyplaying = playprog.file;
 
-                            // Errors inside the UI update are swallowed so that they cannot crash
+                            // Errors inside the UI update are caught and logged so that they cannot crash
                             // the dispatcher.
                             BeginInvoke(new Action(() =>
-                            { try { updatePlayerDelegate(playprog, plugin); } catch { } }),
+                            { try { updatePlayerDelegate(playprog, plugin); } catch (Exception e) { updatingNowPlaying = false; LogWriter.WriteLine("Something happened updating display from plugin: \n\t" + e.Message); } }),
                                 DispatcherPriority.Render, null);
                             result = true;
                         }
@@ -210,8 +210,7 @@ namespace MoviePoster
                         // 120-minute title, d = 4, which gives 25.
                         TimeSpan span = DateTime.Now - currentMoviePoster.startDate;
                         double d = 0;
-                        // With no time elapsed, d stays 0 and the progress is 100/0, which is
-                        // positive infinity.
+                        // With no time elapsed, d stays 0 and the progress is 0.
                         if (span.TotalMinutes > 0)
                         {
                             d = currentMoviePoster.runningtime / span.TotalMinutes;
@@ -220,7 +219,7 @@ namespace MoviePoster
                         playerProgress pprog = new playerProgress();
                         pprog.startTime = (currentMoviePoster.startDate.ToLocalTime());
                         pprog.finishTime = (currentMoviePoster.finishDate.ToLocalTime());
-                        pprog.progress = ((100 / d));
+                        pprog.progress = d > 0 ? ((100 / d)) : 0;
                         pprog.file = currentMoviePoster.posterid;
 
 
