@@ -107,8 +107,8 @@ namespace MoviePoster
             {
                 if (value.Length < 1)
                     throw new ArgumentOutOfRangeException("value", "Paramater needs to be at least 1 byte long");
-                if (value.Length > 61)
-                    throw new ArgumentOutOfRangeException("value", "Paramater canot be longer than 61 bytes");
+                if (value.Length > 60)
+                    throw new ArgumentOutOfRangeException("value", "Paramater canot be longer than 60 bytes");
                 _parameters = value;
             }
         }
@@ -149,7 +149,7 @@ namespace MoviePoster
             sort = 0;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return name;
         }
