@@ -437,13 +437,16 @@ namespace MoviePoster
                 }
 
                 PosterUtilities.nfo_tools.downloadtrailer(statusMessages, p, YouTubeFormats.getFormatFromCode(MoviePoster.Properties.Settings.Default.TrailerDownloadFmt));
-                downloadsInProgress--;
 
                 TrailerDownloader.removeFromSavedDownloadQueue(locations.downloadQueueLocation, p);
             }
             catch (Exception e)
             {
                 LogWriter.WriteLine("Error saving trailer for " + p.title + " to cache: " + e.Message);
+            }
+            finally
+            {
+                downloadsInProgress--;
             }
         }
 
