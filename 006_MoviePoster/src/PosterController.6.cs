@@ -199,8 +199,8 @@ namespace MoviePoster
                                     }
                                     bool postershown = false;
                                     // Count is never negative, so this condition is always true;
-                                    // the loop ends only once a poster is shown, and the "no
-                                    // similar posters left" path below falls back to the playing
+                                    // the loop ends once a poster is shown or once the "no
+                                    // similar posters left" path below has tried the playing
                                     // title, which is shown whenever it is cached.
                                     while (!postershown && SimilarPosters.Count >= 0)
                                     {
@@ -266,6 +266,10 @@ namespace MoviePoster
                                         else
                                         {
                                             LogWriter.WriteLine("similar poster '" + id + "' for '" + title.title + "' is not cached and will not be shown");
+                                        }
+                                        if (SimilarPosters.Count == 0)
+                                        {
+                                            break;
                                         }
                                     }
                                     if (!postershown)
