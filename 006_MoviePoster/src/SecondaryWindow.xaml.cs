@@ -1003,8 +1003,15 @@ namespace MoviePoster
         {
             try
             {
-                MotionPosterWSC.LoadHTML(".");
-                MotionPosterWSC.Visibility = System.Windows.Visibility.Hidden;
+                if (show)
+                {
+                    MotionPosterWSC.Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    MotionPosterWSC.LoadHTML(".");
+                    MotionPosterWSC.Visibility = System.Windows.Visibility.Hidden;
+                }
             }
             catch { }
         }
@@ -1317,12 +1324,14 @@ namespace MoviePoster
                 // item is used.
                 if (display.userHeader == PosterDisplayHeader.unknown)
                 {
-                    StatusImage.Source = ImageGetter.getHeaderImage(display.header);
+                    currentHeader = ImageGetter.getHeaderImage(display.header);
+                    StatusImage.Source = currentHeader;
                     this.headerStatus = display.header;
                 }
                 else
                 {
-                    StatusImage.Source = ImageGetter.getHeaderImage(display.userHeader);
+                    currentHeader = ImageGetter.getHeaderImage(display.userHeader);
+                    StatusImage.Source = currentHeader;
                     this.headerStatus = display.userHeader;
 
                 }
@@ -2504,6 +2513,7 @@ namespace MoviePoster
                         if (CommonFileDialog.IsPlatformSupported)
                         {
                             CommonOpenFileDialog saveFileDialog = new CommonOpenFileDialog();
+                            saveFileDialog.IsFolderPicker = true;
                             saveFileDialog.EnsureReadOnly = true;
                             saveFileDialog.AllowNonFileSystemItems = false;
                             saveFileDialog.Multiselect = false;
@@ -2541,7 +2551,7 @@ namespace MoviePoster
                                     }
                                     if (soFldr != null)
                                     {
-                                        DestinationPath = soFldr.ParsingName;
+                                        DestinationPath = System.IO.Path.Combine(soFldr.ParsingName, fileName);
                                     }
                                     else
                                     {
