@@ -317,6 +317,9 @@ namespace MoviePoster
             }
             catch
             { }
+            if (Properties.Settings.Default.GenreList == null) {
+                Properties.Settings.Default.GenreList = new System.Collections.Specialized.StringCollection();
+            }
             // GenreList will fill the List Box
             foreach (string myGenre in Properties.Settings.Default.GenreList)
             {
