@@ -272,7 +272,7 @@ namespace MoviePoster
             dlStartInfo.FileName = PosterController.mPlayerLocation + "youtube-dl.exe";
             // Double quotes in the URL become %22 so the URL stays one quoted argument. A null URL
             // is passed as "".
-            dlStartInfo.Arguments = "-o \"" + saveAs + "\" -f " + format.Code + "  --cookies \" " + Properties.Settings.Default.cookieFilePath+ "\" \"" + (streamPath ?? "").Replace("\"", "%22") + "\"";
+            dlStartInfo.Arguments = "-o \"" + saveAs + "\" -f " + format.Code + "  --cookies \"" + Properties.Settings.Default.cookieFilePath+ "\" \"" + (streamPath ?? "").Replace("\"", "%22") + "\"";
             dlStartInfo.UseShellExecute = false;
             dlStartInfo.RedirectStandardInput = true;
             dlStartInfo.RedirectStandardOutput = true;
