@@ -92,10 +92,10 @@ namespace MoviePoster
 	            // suffixes.
 	            if (filename.ToUpper().EndsWith("_Q") || filename.ToUpper().EndsWith("_A"))
 	            {
-	                string ax = filename.Substring(0, filename.Length - 2) + "_a" + extension;
-	                string qx = filename.Substring(0, filename.Length - 2) + "_q" + extension;
-	                string cx = filename.Substring(0, filename.Length - 2) + "_c" + extension;
-	                string bx = filename.Substring(0, filename.Length - 2) + "_b" + extension;
+	                string ax = ListedName(trivialList, filename.Substring(0, filename.Length - 2) + "_a" + extension);
+	                string qx = ListedName(trivialList, filename.Substring(0, filename.Length - 2) + "_q" + extension);
+	                string cx = ListedName(trivialList, filename.Substring(0, filename.Length - 2) + "_c" + extension);
+	                string bx = ListedName(trivialList, filename.Substring(0, filename.Length - 2) + "_b" + extension);
 	                // answerPath is set to X_a even when that file is absent; Trivia checks
 	                // File.Exists before loading it.
 	                if (File.Exists(qx))
@@ -124,13 +124,13 @@ namespace MoviePoster
 	                    // _c0 up to _c(j-1).
 	                    for (int j = trivialList.Count, z = 0; z < j; z++)
 	                    {
-	                        string cz = filename.Substring(0, filename.Length - 2) + "_c" + z + extension;
+	                        string cz = ListedName(trivialList, filename.Substring(0, filename.Length - 2) + "_c" + z + extension);
 	                        if (File.Exists(cz))
 	                        {
 	                            // After a removal z is stepped back and the same _cN is checked
 	                            // again. This check stops it being added twice, and the second
 	                            // Remove fails, so the loop moves on.
-	                            if (!cs.Contains(cz))
+	                            if (!cs.Contains(cz, StringComparer.OrdinalIgnoreCase))
 	                                cs.Add(cz);
 	                            try
 	                            {
@@ -405,6 +405,17 @@ namespace MoviePoster
             theList.RemoveAt(index);
             Count = theList.Count;
             return t;
+        }
+
+        /// <summary>
+        /// Returns the entry of list that equals path ignoring case, or path when none does.
+        /// </summary>
+        private static string ListedName(List<string> list, string path)
+        {
+            if (list.Contains(path))
+                return path;
+            string listed = list.Find(s => string.Equals(s, path, StringComparison.OrdinalIgnoreCase));
+            return listed ?? path;
         }
 
     }
