@@ -183,7 +183,7 @@ namespace MoviePoster
 
 
 
-                String output = list.Replace("{listName}", listDisplay);
+                String output = list.Replace("{listName}", WebUtility.HtmlEncode(listDisplay));
                 context.Response.Status = System.Net.HttpStatusCode.OK;
 
 
@@ -257,7 +257,7 @@ namespace MoviePoster
                 }
 
                 String output = list.Replace("{0}", listofmovies);
-                output = output.Replace("{listName}", listName);
+                output = output.Replace("{listName}", WebUtility.HtmlEncode(listName));
                 context.Response.Status = System.Net.HttpStatusCode.OK;
 
 
