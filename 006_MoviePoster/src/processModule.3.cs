@@ -45,7 +45,7 @@ namespace MoviePoster
                 //ignore those with no covers for now.
                 if (item.coverURL != null && item.coverURL.Length > 1)
                 {
-                    returnHTML += "<li class=\"movie\"  id=\"" + item.thegamedbid + "\"  title=\"" + item.title + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + item.thumbnailURL + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + item.title + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
+                    returnHTML += "<li class=\"movie\"  id=\"" + item.thegamedbid + "\"  title=\"" + WebUtility.HtmlEncode(item.title) + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + item.thumbnailURL + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + WebUtility.HtmlEncode(item.title) + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
 
                 }
             }
@@ -278,7 +278,7 @@ namespace MoviePoster
                 //ignore those with no poster
                 if (movie.poster_path != null && movie.poster_path.Length > 1)
                 {
-                    returnHTML += "<li class=\"movie\"  id=\"" + movie.imdb_id + "\"  title=\"" + movie.title + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + tmdburl + tmdbthumbsize + movie.poster_path + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + movie.title + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
+                    returnHTML += "<li class=\"movie\"  id=\"" + movie.imdb_id + "\"  title=\"" + WebUtility.HtmlEncode(movie.title) + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + tmdburl + tmdbthumbsize + movie.poster_path + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + WebUtility.HtmlEncode(movie.title) + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
 
                 }
             }
@@ -333,7 +333,7 @@ namespace MoviePoster
                 //ignore those with no poster
                 if (t.poster_path != null && t.poster_path.Length > 1)
                 {
-                    returnHTML += "<li class=\"movie\"  id=\"" + t.id + "\"  title=\"" + t.name + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + tmdburl + tmdbthumbsize + t.poster_path + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + t.name + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
+                    returnHTML += "<li class=\"movie\"  id=\"" + t.id + "\"  title=\"" + WebUtility.HtmlEncode(t.name) + "\"><a class=\"poster\" href=\"#\"><img data-original=\"" + tmdburl + tmdbthumbsize + t.poster_path + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + WebUtility.HtmlEncode(t.name) + " </h3></a><a href='#' class='confirm_add' >Add Poster</a></li>";
                 }
             }
             string returnString = webString.Replace("{0}", returnHTML);
@@ -417,7 +417,7 @@ namespace MoviePoster
                     }
 
                    
-                    returnHTML += "<p><form><ul data-role=\"listview\" data-inset=\"true\" class=\"mobilelist2\"><li class=\"movie\"  id=\"" + pdo.imdbid + "\"  title=\"" + pdo.title + "\" data-role=\"fieldcontain\"><div class=\"poster\" href=\"#\"><img data-original=\"/temp/" + pdo.banner + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + pdo.title + " </h3></div></li><li><label for=\"" + pdo.imdbid + "_text\">Showtime Text:</label><input type=\"text\" class=\"txtinput\" name=\"" + pdo.imdbid + "_text\" id=\"" + pdo.imdbid + "_text\" value=\"\"></li><li><button id=\"" + pdo.imdbid + "\" type=\"submit\" data-theme=\"a\">Add Showtime</button></li></ul></form></p>";
+                    returnHTML += "<p><form><ul data-role=\"listview\" data-inset=\"true\" class=\"mobilelist2\"><li class=\"movie\"  id=\"" + pdo.imdbid + "\"  title=\"" + WebUtility.HtmlEncode(pdo.title) + "\" data-role=\"fieldcontain\"><div class=\"poster\" href=\"#\"><img data-original=\"/temp/" + pdo.banner + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + WebUtility.HtmlEncode(pdo.title) + " </h3></div></li><li><label for=\"" + pdo.imdbid + "_text\">Showtime Text:</label><input type=\"text\" class=\"txtinput\" name=\"" + pdo.imdbid + "_text\" id=\"" + pdo.imdbid + "_text\" value=\"\"></li><li><button id=\"" + pdo.imdbid + "\" type=\"submit\" data-theme=\"a\">Add Showtime</button></li></ul></form></p>";
 
                 }
             }
