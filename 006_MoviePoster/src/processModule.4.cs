@@ -167,7 +167,7 @@ namespace MoviePoster
             viewConfig = new displayConfig();
 
             int did = Convert.ToInt32(qimdbid);
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(
+            System.Windows.Application.Current.Dispatcher.Invoke(
             new Action(() =>
             {
                 foreach (displayGroup grp in controller.DisplayGroups)
@@ -447,7 +447,7 @@ namespace MoviePoster
             viewConfig = new displayConfig();
 
             int did = Convert.ToInt32(qimdbid);
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(
+            System.Windows.Application.Current.Dispatcher.Invoke(
             new Action(() =>
             {
                 foreach (displayGroup grp in controller.DisplayGroups)
@@ -659,7 +659,7 @@ namespace MoviePoster
                     qlistName = System.Net.WebUtility.UrlDecode(args);
                 }
             }
-            String fname = System.IO.Path.Combine(locations.listLocation, qlistName + ".txt");
+            String fname = System.IO.Path.Combine(locations.listLocation, System.IO.Path.GetFileName(qlistName) + ".txt");
             customList cl = new customList(fname);
             List<String> clCodes = new List<string>();
             List<posterListObject> clObjects = cl.getCustomList();
