@@ -126,6 +126,7 @@ namespace MoviePoster
 
 		private ProcessingResult handleUpdateDisplayDetailsJSON(RequestContext context)
 		{
+			string response = "Success";
 			if (context.HttpContext.Stream.CanRead)
 			{
 				MemoryStream oMemoryStream = (MemoryStream)context.HttpContext.Request.Body;
@@ -164,9 +165,9 @@ namespace MoviePoster
 				catch (Exception ex)
 				{
 					Console.WriteLine("Error parsing update display json: " + ex.Message);
+					response = "Error: " + ex.Message;
 				}
 			}
-			string response = "Success";
 			string json = JsonConvert.SerializeObject(response);
 
 			HttpServer.ProcessingResult result = ProcessingResult.Continue;
@@ -186,6 +187,7 @@ namespace MoviePoster
 
 		private ProcessingResult handleUpdatePosterDetailsJSON(RequestContext context)
 		{
+			string response = "Success";
 
 			if (context.HttpContext.Stream.CanRead)
 			{
@@ -444,9 +446,9 @@ namespace MoviePoster
 				catch (Exception ex)
 				{
 					Console.WriteLine("Error parsing update poster json: " + ex.Message);
+					response = "Error: " + ex.Message;
 				}
 			}
-			string response = "Success";
 			string json = JsonConvert.SerializeObject(response);
 
 			HttpServer.ProcessingResult result = ProcessingResult.Continue;
