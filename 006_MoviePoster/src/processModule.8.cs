@@ -442,11 +442,11 @@ namespace MoviePoster
                                 switch (mps.datatype)
                                 {
                                     case "string":
-                                        html += "<tr><td colspan=1 rowspan=1><table class=\"mobilegrid3\" cellpadding=0 cellspacing=0><tr> <td  colspan=1 rowspan=1>" + settingName + "</td> <td  colspan=1 rowspan=1>" + settingDescription + "</td> <td colspan=1 rowspan=1><input onchange=\"textPluginSetting(this)\" type=\"text\" class=\"txtinput\" name=\"" + settingName + "\" id=\"" + settingName + "\" value=\"" + settingData + "\"></td></tr></table></td></tr>";
+                                        html += "<tr><td colspan=1 rowspan=1><table class=\"mobilegrid3\" cellpadding=0 cellspacing=0><tr> <td  colspan=1 rowspan=1>" + settingName + "</td> <td  colspan=1 rowspan=1>" + settingDescription + "</td> <td colspan=1 rowspan=1><input onchange=\"textPluginSetting(this)\" type=\"text\" class=\"txtinput\" name=\"" + settingName + "\" id=\"" + settingName + "\" value=\"" + WebUtility.HtmlEncode(settingData) + "\"></td></tr></table></td></tr>";
                                         break;
 
                                     case "maskedstring":
-                                        html += "<tr><td colspan=1 rowspan=1><table class=\"mobilegrid3\" cellpadding=0 cellspacing=0><tr> <td  colspan=1 rowspan=1>" + settingName + "</td> <td  colspan=1 rowspan=1>" + settingDescription + "</td> <td colspan=1 rowspan=1><input onchange=\"textPluginSetting(this)\" type=\"password\" class=\"txtinput\" name=\"" + settingName + "\" id=\"" + settingName + "\" value=\"" + settingData + "\"></td></tr></table></td></tr>";
+                                        html += "<tr><td colspan=1 rowspan=1><table class=\"mobilegrid3\" cellpadding=0 cellspacing=0><tr> <td  colspan=1 rowspan=1>" + settingName + "</td> <td  colspan=1 rowspan=1>" + settingDescription + "</td> <td colspan=1 rowspan=1><input onchange=\"textPluginSetting(this)\" type=\"password\" class=\"txtinput\" name=\"" + settingName + "\" id=\"" + settingName + "\" value=\"" + WebUtility.HtmlEncode(settingData) + "\"></td></tr></table></td></tr>";
                                         break;
                                         
 
