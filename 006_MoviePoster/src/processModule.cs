@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 
 using HttpServer;
@@ -204,9 +205,10 @@ namespace MoviePoster
             String newSearch = searchString.Replace("%20", " ").ToLower();
             // Longer number words are replaced first, so "twenty one" becomes "21" rather than "20
             // 1", and "seventeen" becomes "17" rather than "7teen".
+            // Only whole words are replaced, so "often" keeps its "ten"; "%20" counts as a break.
             foreach (KeyValuePair<String, String> kvp in numbers.OrderByDescending(n => n.Key.Length))
             {
-                newSearch = newSearch.Replace(kvp.Key, kvp.Value);
+                newSearch = Regex.Replace(newSearch, @"(?<!\p{L})" + Regex.Escape(kvp.Key) + @"(?!\p{L})", kvp.Value);
             }
 
             //look in local db, then online in tmdb
@@ -230,7 +232,7 @@ namespace MoviePoster
                 newSearch = searchString.ToLower();
                 foreach (KeyValuePair<String, String> kvp in numbers.OrderByDescending(n => n.Key.Length))
                 {
-                    newSearch = newSearch.Replace(kvp.Key, kvp.Value);
+                    newSearch = Regex.Replace(newSearch, @"(?<!\p{L})" + Regex.Escape(kvp.Key) + @"(?!\p{L})", kvp.Value);
                 }
                 List<WatTmdb.V3.TmdbMovie> tmdbResult = PosterUtilities.nfo_tools.tmdbSearch(newSearch, Properties.Settings.Default.language);
                 // As with the local pass, the first result with an id longer than one character
