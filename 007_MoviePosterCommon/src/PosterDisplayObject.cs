@@ -584,13 +584,12 @@ namespace MoviePosterCommon
                                                 RTcriticScore = "   ";
                                             break;
                                         case "audience_rating":
-                                            // On "-1" this branch writes RTcriticScore, not
-                                            // RTaudienceRating, so the audience rating keeps its
-                                            // previous value.
+                                            // On "-1" the audience rating is stored as three
+                                            // spaces, as for the critics score.
                                             if (rating.Score != "-1")
                                                 RTaudienceRating = rating.Score;
                                             else
-                                                RTcriticScore = "   ";
+                                                RTaudienceRating = "   ";
                                             break;
                                         case "audience_score":
                                             // Unlike critics_score, a "-1" audience score is
