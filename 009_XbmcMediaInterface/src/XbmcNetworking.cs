@@ -315,9 +315,12 @@ namespace XbmcMediaInterface
                         if (clientStream.CanRead)
                            bytecount = clientStream.Read(bytes, 0, bytes.Length);
                      }
-                     catch (Exception)
+                     catch (Exception ex)
                      {
                         //timeout?
+                        SocketException se = ex.InnerException as SocketException;
+                        if (se != null && se.SocketErrorCode == SocketError.TimedOut)
+                           continue;
                      }
                      // Zero bytes means the peer closed the socket or the read failed; the fresh
                      // unconnected TcpClient makes the next pass reconnect.
@@ -373,8 +376,9 @@ namespace XbmcMediaInterface
 
 
       /// <summary>
-      /// If the host answers ping, retries until a socket connects, with no delay or limit between
-      /// attempts. If the host does not answer, returns an unconnected client at once.
+      /// If the host answers ping, retries until a socket connects, waiting a second between
+      /// attempts and giving up once listening stops. If the host does not answer, returns an
+      /// unconnected client at once.
       /// </summary>
       public TcpClient ClientConnect(IPAddress ip, int port)
       {
@@ -428,6 +432,10 @@ namespace XbmcMediaInterface
 
                      p.status = playbackStatus.stop;
                   }
+
+                  if (!listenForXBMC)
+                     break;
+                  Thread.Sleep(1000);
                }
             }
 
@@ -437,7 +445,7 @@ namespace XbmcMediaInterface
             {
                clientStream = client.GetStream();
                // Makes a quiet link throw after 10 seconds instead of blocking forever; the
-               // listener catches that and treats it as zero bytes.
+               // listener catches that and keeps the link open.
                clientStream.ReadTimeout = 10000;
             }
             catch
