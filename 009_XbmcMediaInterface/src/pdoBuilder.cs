@@ -69,10 +69,9 @@ namespace XbmcMediaInterface
             pdo.header = PosterDisplayHeader.Title;
 
             pdo.title = audio.title;
-            // artist is an array in v.12. An empty array throws IndexOutOfRange, and with no
-            // try/catch here the exception reaches the caller. A null audio argument also throws,
-            // unlike the v.11 overload.
-            pdo.tagline = audio.artist[0] + " - " + audio.title;
+            // artist is an array in v.12. An empty or null array gives an empty artist name. A
+            // null audio argument throws, unlike the v.11 overload.
+            pdo.tagline = (audio.artist != null && audio.artist.Length > 0 ? audio.artist[0] : "") + " - " + audio.title;
             pdo.mpaaRating = "";
             pdo.aspectRatio = 1.00;
             pdo.studio = "";
