@@ -1697,6 +1697,7 @@ namespace XbmcMediaInterface
         {
             xbmcConnectionSettings tcp = new xbmcConnectionSettings();
 
+            try
             {
                 foreach (MediaPlayerSetting ss in settings.settingsList)
                 {
@@ -1706,8 +1707,8 @@ namespace XbmcMediaInterface
                             tcp.ServerAddress = ss.settingData;
                             break;
                         case "httpport":
-                            // A non-numeric port throws inside this async void method, which is
-                            // not caught here.
+                            // A non-numeric port throws here; the catch below logs it and reports
+                            // a failed test.
                             tcp.httpPort =  Convert.ToInt32(ss.settingData);
                             break;
                         case "jsonport":
@@ -1731,6 +1732,14 @@ namespace XbmcMediaInterface
                 
                 testNetworking.xbmcConnectionStatusChanged += testxbmcNetworking_xbmcConnectionStatusChanged;
                 testNetworking.ClientConnect(gwaddr, tcp.jsonPort);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error testing connection " + ex.Message);
+                connectionStatusEventArgs failed = new connectionStatusEventArgs();
+                failed.isConnected = false;
+                failed.connectedHostProperties = "";
+                OnTestMediaPlayerConnectionStatusChanged(failed);
             }
         }
 

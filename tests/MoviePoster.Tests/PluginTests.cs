@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using ManualNowPlayingMediaInterface;
 using MediaBrowser3MediaInterface;
 using MediaPlayerInterface;
@@ -255,6 +256,24 @@ namespace MoviePoster.Tests
                 Assert.Equal("/movies/film.mkv", progress.file);
                 Assert.Equal(new TimeSpan(22, 30, 0), progress.finishTime.TimeOfDay);
                 Assert.InRange((DateTime.Now - progress.startTime).TotalMinutes, 30, 30.2);
+            }
+        }
+
+        [Fact]
+        public void TestConnectionGivesUpOnARefusedPortAndReportsABadPortAsFailed()
+        {
+            using (var kodi = Kodi(method => null))
+            {
+                var plugin = Plugin(kodi, LocalServer.FreePort());
+                var results = new List<connectionStatusEventArgs>();
+                plugin.testMediaPlayerConnectionStatusChanged += (s, e) => results.Add((connectionStatusEventArgs)e);
+                MediaPlayerSettings settings = plugin.getSettings();
+
+                Assert.True(Task.Run(() => settings.plugin.testConnection(settings)).Wait(30000), "the test kept retrying the refused port");
+                settings.settingsList.Single(s => s.settingName == "jsonport").settingData = "ninety";
+                settings.plugin.testConnection(settings);
+
+                Assert.Equal(new[] { false }, results.Select(r => r.isConnected));
             }
         }
 
