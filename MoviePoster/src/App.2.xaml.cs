@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace MoviePoster
-{
-    public partial class App : Application
-    {
-    }
-}
