@@ -77,9 +77,8 @@ namespace CouchPotato
         {
             List<MovieData> lmd = new List<MovieData>();
 
-            // Any network, parse or missing-field error is only written to the console, so the
-            // caller receives whatever movies were added before the failure, possibly an empty
-            // list.
+            // Any network, parse or missing-field error is written to the console and passed on,
+            // so the caller never takes a partial list for the whole one.
             try
             {
                 string url = "http://" + host + ":" + port + "/api/" + apiKey + "/media.list/";
@@ -106,8 +105,8 @@ namespace CouchPotato
 
                         lmvi.imdb_id = (string)wVal["imdb"];
                         // ToString is used instead of a string cast, so a numeric tmdb_id is read
-                        // as its text; a missing "tmdb_id" or "info" throws and ends the whole
-                        // list at this entry.
+                        // as its text; a missing "tmdb_id" or "info" throws and fails the whole
+                        // list.
                         lmvi.tmdb_id = wVal["tmdb_id"].ToString();
                         lmvi.title = (string)dataArr[i]["title"];
                         lmvi.type = (string)dataArr[i]["type"];
@@ -119,6 +118,7 @@ namespace CouchPotato
             catch (Exception ex)
             {
                 System.Console.WriteLine("Error getting movie data. " + ex.Message);
+                throw;
             }
             return lmd;
         }

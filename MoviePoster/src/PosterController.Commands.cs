@@ -31,9 +31,9 @@ namespace MoviePoster
                 v = new WebView(this); //use web interface using view
 
             }
-            else if (display.layout != displayLayout.portraitvlc)
+            else
             {
-                //portrait display go to the main gui
+                //portrait displays, VLC ones too, go to the main gui
                 v = new MainWindow(this);
 
             }

@@ -301,8 +301,8 @@ namespace MoviePoster
 
                     // This blocks until the views report that their update is complete. Because
                     // each assignment overwrites the last, only the final view visited decides the
-                    // outcome.
-                    bool wasUpdated = false;
+                    // outcome; with no views there is nothing to wait for.
+                    bool wasUpdated = true;
                     foreach (displayGroup g in DisplayGroups)
                     {
                         foreach (IMoviePosterView m in g.views)

@@ -373,14 +373,14 @@ namespace MoviePoster
         {
             try
             {
-                bool loading = false;
+                bool loading = true;
                 foreach (displayGroup d in DisplayGroups)
                 {
                     foreach (IMoviePosterView v in d.views)
                     {
                         // Each pass overwrites the flag, so only the last view in the last group
                         // decides whether the wait ends; earlier views' completion is not
-                        // combined.
+                        // combined. With no views there is nothing to wait for.
                         loading = v.isUpdateComplete();
                     }
                 }

@@ -266,8 +266,8 @@ namespace MoviePoster
         }
 
         /// <summary>
-        /// When the title is unchanged and dontClear is false, technology and rating are reset. A
-        /// changed title leaves them as they were.
+        /// When the title changes and dontClear is false, technology and rating are reset. An
+        /// unchanged title leaves them as they were.
         /// </summary>
         public void updatePosterView(MoviePosterDisplay display, IMoviePosterView view, bool dontClear)
         {
@@ -279,9 +279,6 @@ namespace MoviePoster
             if (view.movieTitle != display.title)
             {
                 view.movieTitle = display.title;
-            }
-            else
-            {
                 if (!dontClear)
                 {
                     view.technology = "";

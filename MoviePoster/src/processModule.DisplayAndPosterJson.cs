@@ -233,7 +233,9 @@ namespace MoviePoster
 					pdo.imdbid = (string)item_list_query_dict["imdbid"];
 					pdo.title = (string)item_list_query_dict["title"];
 					pdo.mpaaRating = (string)item_list_query_dict["mpaaRating"];
-					pdo.mpaaRating = (string)item_list_query_dict["mpaaimage"];
+					// The badge is found from the rating, so a rating image is kept only when no
+					// rating is sent (the display then looks for that file in the MPAA logos).
+					pdo.mpaaRating = pdo.mpaaRating ?? (string)item_list_query_dict["mpaaimage"];
 					pdo.poster = new BitmapImage();
 					pdo.posterPathList = new List<string>();
 

@@ -118,7 +118,7 @@ namespace MoviePoster.Tests
     public class CouchPotatoTests
     {
         [Fact]
-        public void GetsTheApiKeyThenTheWantedMovies()
+        public void GetsTheApiKeyThenTheWantedMoviesAndFailsOnAnEntryWithoutInfo()
         {
             using (var server = new LocalServer())
             {
@@ -134,6 +134,9 @@ namespace MoviePoster.Tests
                 Assert.Equal(new[] { "tt0000001", "tt0000002" }, movies.Select(m => m.imdb_id));
                 Assert.Equal("22", movies[1].tmdb_id);
                 Assert.Equal("Second", movies[1].title);
+
+                server.Answers["/api/abc123/media.list/"] = "{\"movies\":[{\"title\":\"First\",\"info\":{\"imdb\":\"tt0000001\",\"tmdb_id\":11}},{\"title\":\"No info\"}]}";
+                Assert.ThrowsAny<System.Exception>(() => new CouchPotato.Client("127.0.0.1", server.Port, key).getWantedMovieList());
             }
         }
     }

@@ -316,6 +316,20 @@ namespace MoviePoster.Tests
         }
 
         [Fact]
+        public void ExtraArtCachedTwiceLeavesOneElementOfEachWithTheLatestName()
+        {
+            string nfo = Path.Combine(temp, "tt1.nfo");
+            File.WriteAllText(nfo, "<movie><id>tt1</id></movie>");
+
+            nfo_tools.updateNFO(new ExtraArtObject { logo = "old.png" }, nfo);
+            nfo_tools.updateNFO(new ExtraArtObject { logo = "new.png" }, nfo);
+
+            var doc = new XmlDocument();
+            doc.Load(nfo);
+            Assert.Equal(new[] { "new.png" }, doc.SelectNodes("movie/logo").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
+        [Fact]
         public void TrailerFormatsFallBackFrom1080pTo720pTo360p()
         {
             Func<int, YouTubeFmt> format = code => (YouTubeFmt)Call(Internal("YouTubeFormats"), null, "getFormatFromCode", code);

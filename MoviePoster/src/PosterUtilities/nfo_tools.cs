@@ -377,7 +377,7 @@ namespace PosterUtilities
                     XmlNode MovieNode = doc.SelectSingleNode("movie");
 
                     //logo
-                    if (doc.SelectSingleNode("logo") == null)
+                    if (MovieNode.SelectSingleNode("logo") == null)
                     {
                         XmlNode logo = doc.CreateNode(XmlNodeType.Element, "logo", null);
                         logo.InnerText = movie.logo == null ? "" : movie.logo;
@@ -385,11 +385,11 @@ namespace PosterUtilities
                     }
                     else
                     {
-                        doc.SelectSingleNode("logo").InnerText = movie.logo == null ? "" : movie.logo;
+                        MovieNode.SelectSingleNode("logo").InnerText = movie.logo == null ? "" : movie.logo;
                     }
 
                     //discimage
-                    if (doc.SelectSingleNode("discImage") == null)
+                    if (MovieNode.SelectSingleNode("discImage") == null)
                     {
                         XmlNode discImage = doc.CreateNode(XmlNodeType.Element, "discImage", null);
                         discImage.InnerText = movie.discImage == null ? "" : movie.discImage;
@@ -397,11 +397,11 @@ namespace PosterUtilities
                     }
                     else
                     {
-                        doc.SelectSingleNode("discImage").InnerText = movie.discImage == null ? "" : movie.discImage;
+                        MovieNode.SelectSingleNode("discImage").InnerText = movie.discImage == null ? "" : movie.discImage;
                     }
 
                     //bannerImage
-                    if (doc.SelectSingleNode("bannerImage") == null)
+                    if (MovieNode.SelectSingleNode("bannerImage") == null)
                     {
                         XmlNode bannerImage = doc.CreateNode(XmlNodeType.Element, "bannerImage", null);
                         bannerImage.InnerText = movie.bannerImage == null ? "" : movie.bannerImage;
@@ -409,11 +409,11 @@ namespace PosterUtilities
                     }
                     else
                     {
-                        doc.SelectSingleNode("bannerImage").InnerText = movie.bannerImage == null ? "" : movie.bannerImage;
+                        MovieNode.SelectSingleNode("bannerImage").InnerText = movie.bannerImage == null ? "" : movie.bannerImage;
                     }
 
                     //BackgroundImage
-                    if (doc.SelectSingleNode("backgroundImage") == null)
+                    if (MovieNode.SelectSingleNode("backgroundImage") == null)
                     {
                         XmlNode backgroundImage = doc.CreateNode(XmlNodeType.Element, "backgroundImage", null);
                         backgroundImage.InnerText = movie.backgroundImage == null ? "" : movie.backgroundImage;
@@ -421,7 +421,7 @@ namespace PosterUtilities
                     }
                     else
                     {
-                        doc.SelectSingleNode("backgroundImage").InnerText = movie.backgroundImage == null ? "" : movie.backgroundImage;
+                        MovieNode.SelectSingleNode("backgroundImage").InnerText = movie.backgroundImage == null ? "" : movie.backgroundImage;
                     }
                     
                     // The file is rewritten in place. There is no temporary copy, so a failure
@@ -1620,10 +1620,14 @@ namespace PosterUtilities
                     string[] paths = Directory.GetDirectories(locations.movieCacheLocation, id + "-*");
 
                     // A folder is only taken when exactly one folder matches "<id>-*". Ids with
-                    // zero or several matches do not set a new path on this pass.
+                    // zero or several matches get no path, so nothing is deleted for them.
                     if (paths.Length == 1)
                     {
                         path = paths[0];
+                    }
+                    else
+                    {
+                        path = "";
                     }
 
                     try
@@ -3926,7 +3930,9 @@ namespace PosterUtilities
                 Random rand = new Random();
 
 
-                string[] files = Directory.GetFiles(locations.movieCacheLocation, "*.nfo", SearchOption.AllDirectories);
+                // Ids already in the list are left out, so each retry below has fewer files and the
+                // retries end with the empty-cache placeholder when none passes.
+                string[] files = Directory.GetFiles(locations.movieCacheLocation, "*.nfo", SearchOption.AllDirectories).Where(f => !allowedList.Contains(Path.GetFileNameWithoutExtension(f))).ToArray();
                 // The index is drawn before the empty check. rand.Next(0) returns 0, so an empty
                 // cache does not throw here.
                 int rando = rand.Next(files.Length);
@@ -3946,6 +3952,7 @@ namespace PosterUtilities
 
                         PosterController.LogWriter.WriteLine("Retrieved PosterDisplayObject: '" + ret.title + "' from cache with non allowed rating: " + ret.mpaaRating + " or genre: " + ret.genre);
 
+                        allowedList.Add(Path.GetFileNameWithoutExtension(files[rando]));
                         ret = getPosterDisplayObjectFromCache(allowedList);
                     }
 
@@ -4994,8 +5001,8 @@ namespace PosterUtilities
 
         /// <summary>
         /// Adds displays that are not yet in displayconfig.xml and updates existing ones through
-        /// updateDisplayConfig. That method loads and saves the file on its own. New entries are
-        /// saved from this method's copy of the document, loaded before those updates.
+        /// updateDisplayConfig. That method loads and saves the file on its own, so the document is
+        /// read again before each new entry is added and saved.
         /// </summary>
         public static void saveDisplayConfig(List<displayConfig> displays)
         {
@@ -5030,6 +5037,10 @@ namespace PosterUtilities
 
                             if (!found)
                             {
+                                // updateDisplayConfig saved its own copy; the file is read again
+                                // so that saving this document keeps those updates.
+                                doc.Load(path);
+                                rootNode = doc.SelectSingleNode("displays");
 
                                 XmlNode newDisplay = doc.CreateNode(XmlNodeType.Element, "display", null);
 
@@ -5213,8 +5224,10 @@ namespace PosterUtilities
 
                             if (!found)
                             {
-
-
+                                // updateDisplayGroupConfig saved its own copy; the file is read
+                                // again so that saving this document keeps those updates.
+                                doc.Load(path);
+                                rootNode = doc.SelectSingleNode("displaygroups");
 
                                 XmlNode newgroup = doc.CreateNode(XmlNodeType.Element, "group", null);
 
@@ -5390,8 +5403,8 @@ namespace PosterUtilities
 
         /// <summary>
         /// Reads displayconfig.xml, optionally filtered to one displayid, where -1 means all. A
-        /// file of 2 bytes or less counts as absent. When the file is absent or unreadable, the
-        /// stored default is written if the file is missing or tiny, and the result is read again.
+        /// file of 2 bytes or less counts as absent. When the file is absent or unreadable, it is
+        /// replaced by the stored default, and the result is read again.
         /// </summary>
         public static List<displayConfig> getDisplayConfig(int id = -1)
         {
@@ -5546,6 +5559,7 @@ namespace PosterUtilities
                     catch
                     {
                         PosterController.LogWriter.WriteLine("ERROR getting display info, using generic.");
+                        File.Delete(path);
                         ret = resetDisplayConfig();
                     }
                 }
@@ -5619,6 +5633,7 @@ namespace PosterUtilities
                     catch
                     {
                         PosterController.LogWriter.WriteLine("ERROR getting displaygroup info, using generic.");
+                        File.Delete(path);
                         ret = resetDisplayGroupConfig();
                     }
                 }
